@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Lanrafen.Commons.Client;
 
 namespace Lanrafen.Commons.NamedPipe.Models
 {
@@ -67,5 +68,63 @@ namespace Lanrafen.Commons.NamedPipe.Models
         public bool s_update_complete = true;
         public bool s_content_start_launcher_minimize = true;
         public bool s_performance_achievement = true;
+    }
+
+    /// <summary>
+    /// Install location of one content.
+    /// </summary>
+    public class BsInstallationInfo
+    {
+        public string cuid;
+        public string install_location;
+        public string install_dir_name;
+    }
+
+    /// <summary>
+    /// Settings the service keeps.
+    /// </summary>
+    public class BsOptionSettingsModel
+    {
+        public List<BsInstallationInfo> bs_installation_list;
+    }
+
+    /// <summary>
+    /// Settings shared by every account of the machine.
+    /// </summary>
+    public class GlobalSettingModel
+    {
+        public string DeviceId;
+        public string LauncherPath;
+        public bool auto_login;
+        public List<WindowsUserSetting> windows_user_settings;
+    }
+
+    /// <summary>
+    /// Settings file as the service reads it.
+    /// </summary>
+    public class TotalSettingModel
+    {
+        public GlobalSettingModel Global;
+        public UserSettingModel User;
+    }
+
+    /// <summary>
+    /// One setting change.
+    /// </summary>
+    public class UpdateSettingItem
+    {
+        public string target_name;
+        public string target_key;
+        public string target_value;
+        public string cuid;
+    }
+
+    /// <summary>
+    /// Settings of one Windows user.
+    /// </summary>
+    public class WindowsUserSetting
+    {
+        public string UserName;
+        public string CacheClearDate;
     }
 }
