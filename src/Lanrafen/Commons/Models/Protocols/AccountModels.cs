@@ -45,10 +45,13 @@ namespace Lanrafen.Commons.Models.Protocols
     }
 
     /// <summary>
-    /// Launcher version information sent with NotPlayableVersion.
+    /// Launcher version that can be played, and where its package is: the reply of
+    /// /api/app/version and the error body of NotPlayableVersion.
     /// </summary>
     public class AppVersionInfo
     {
+        public string version;
+        public string update_url;
     }
 
     /// <summary>
