@@ -41,7 +41,7 @@ namespace Lanrafen.Commons
         /// <typeparam name="T">変換後の型</typeparam>
         /// <param name="jsonStr"></param>
         /// <param name="settings">変換設定情報</param>
-        public static T DeserializeFromJsonString<T>(string jsonStr, DataContractJsonSerializerSettings settings = null)
+        public static T DeserializeFromJsonString<T>(this string jsonStr, DataContractJsonSerializerSettings settings = null)
         {
             using (var ms = new MemoryStream(Encoding.UTF8.GetBytes(jsonStr)))
             {

@@ -336,7 +336,7 @@ namespace Lanrafen.Launcher
 			ElectronNET.API.Electron.WindowManager.IsQuitOnWindowAllClosed = false;
 
 			Task.Run(async ()=> {
-			    WinNativeAccess.Init();
+			    try { WinNativeAccess.Init(); } catch (PlatformNotSupportedException e) { _logger.LogWarning(e.Message); }
 				// こちらは Startのタイミングでは API が初期化されていないので、
 				// メソッド内で使う API がないか、または、そのタイミング内で用いる事が明確なもののみ使ってOK
 				this._bridgeService.SendLauncherAction<LauncherActionResponseModel>(
@@ -411,9 +411,8 @@ namespace Lanrafen.Launcher
 		public void SecondInstanceSetup() {
 			ElectronNET.API.Electron.IpcMain.On("second_instance_start", async (args) =>  
 				{	
-					var list = await ElectronNET.API.Electron.App.CommandLine.GetSwitchesAsync();
-					if(list.ContainsKey(ClientStartArgument.ShortCutKey)) {
-						string shortCutKey = list[ClientStartArgument.ShortCutKey];
+					if(await ElectronNET.API.Electron.App.CommandLine.HasSwitchAsync(ClientStartArgument.ShortCutKey)) {
+						string shortCutKey = await ElectronNET.API.Electron.App.CommandLine.GetSwitchValueAsync(ClientStartArgument.ShortCutKey);
                         if (!string.IsNullOrWhiteSpace(shortCutKey)) {
                             string cuid;
                             string shortCutEnv;

@@ -1,5 +1,6 @@
 using ElectronNET.API;
 using Microsoft.AspNetCore.Mvc;
+using Microsoft.Extensions.Localization;
 using Microsoft.Extensions.Logging;
 using Lanrafen.Commons.Client;
 using Lanrafen.Commons.Models.Protocols;

@@ -93,8 +93,8 @@ namespace Launcher.Controllers
                 // rather than a friend's.
                 updateValues.friendType = null;
                 updateValues.communityState = this._userSettingDataHelper.GetCommunityState();
-                updateValues.account_content_list = this._userSettingDataHelper.GetAccountContentDispList();
-                updateValues.progress_message = this._userSettingDataHelper.GetProgressMessageInfoDisp();
+                updateValues.account_content_list = this._userSettingDataHelper.GetAccountContentDispList(null, true);
+                updateValues.progress_message = this._userSettingDataHelper.GetProgressMessageInfoDisp(null, true);
                 updateValues.achievementInfo = this._userSettingDataHelper.GetAchievementInfo();
                 updateValues.unique_config = this._userSettingDataHelper.GetAccountContentUniqueConfigList();
 

@@ -60,7 +60,7 @@ namespace Launcher.Controllers
                             parent = WindowType.Main
                         }, async (select) =>
                         {
-                            if (select == DialogButtonSelect.OK)
+                            if (select == DialogButtonSelect.Ok)
                             {
                                 // Runs as fire-and-forget so the dialog callback returns at once;
                                 // BsRequest catches and logs its own failures, so nothing escapes
@@ -356,7 +356,7 @@ namespace Launcher.Controllers
                         parent = WindowType.Main
                     }, (select) =>
                     {
-                        if (select != DialogButtonSelect.OK)
+                        if (select != DialogButtonSelect.Ok)
                         {
                             // キャンセル
                             return;
@@ -392,7 +392,7 @@ namespace Launcher.Controllers
                         parent = WindowType.Main
                     }, (select) =>
                     {
-                        if (select != DialogButtonSelect.OK)
+                        if (select != DialogButtonSelect.Ok)
                         {
                             // キャンセル
                             return;
@@ -429,7 +429,7 @@ namespace Launcher.Controllers
                         parent = WindowType.Main
                     }, (select) =>
                     {
-                        if (select != DialogButtonSelect.OK)
+                        if (select != DialogButtonSelect.Ok)
                         {
                             // キャンセル
                             return;
@@ -497,7 +497,7 @@ namespace Launcher.Controllers
                             // still cancel or confirm it.
                             Electron.IpcMain.Send(window, "directory_change_result", result);
                         }
-                        else if(select == DialogButtonSelect.OK)
+                        else if(select == DialogButtonSelect.Ok)
                         {
                             // 決定ボタンクリック
 
@@ -612,7 +612,7 @@ namespace Launcher.Controllers
                     parent = WindowType.Main
                 }, (select) =>
                 {
-                    if (select != DialogButtonSelect.OK)
+                    if (select != DialogButtonSelect.Ok)
                     {
                         // キャンセル
                         return;
@@ -803,7 +803,7 @@ namespace Launcher.Controllers
                         addData["background"] = background;
                     }
                     // シーン切り替え
-                    if (response.login_type != LoginType.NONE
+                    if (response.login_type != LoginType.Other
                      && options != null && options.installed)
                     {
                         addData["scene"] = "installed";
@@ -987,7 +987,7 @@ namespace Launcher.Controllers
         /// </summary>
         private async Task _ShowContentError(string msg, bool isLogin = false)
         {
-            var parent = isLogin ? WindowType.ContentLoginInput : WindowType.Main;
+            var parent = isLogin ? WindowType.Sub : WindowType.Main;
             var dd = new DialogDisplayInfo {
                 level = DialogLevel.Error,
                 type = DialogType.Alert,
@@ -1022,7 +1022,7 @@ namespace Launcher.Controllers
                 parent = WindowType.Main
             }, (select) =>
             {
-                if (select != DialogButtonSelect.OK)
+                if (select != DialogButtonSelect.Ok)
                 {
                     // キャンセル
                     return;
@@ -1244,7 +1244,7 @@ namespace Launcher.Controllers
                         parent = WindowType.Main
                     }, (select) =>
                     {
-                        if (select != DialogButtonSelect.OK)
+                        if (select != DialogButtonSelect.Ok)
                         {
                             // キャンセル
                             return;

@@ -157,7 +157,7 @@ namespace Launcher.Controllers
                     {
                         // Only the left button means confirm; any other choice cancels without
                         // further action.
-                        if(select != DialogButtonSelect.Left)
+                        if(select != DialogButtonSelect.Ok)
                         {
                             return;
                         }

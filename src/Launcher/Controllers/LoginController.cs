@@ -11,7 +11,6 @@ using Lanrafen.Commons.Models.Protocols;
 using Lanrafen.Commons.NamedPipe.Models;
 using Lanrafen.Commons.Client;
 using Lanrafen.Commons;
-using Lanrafen.Commons.Extensions;
 using Lanrafen.Launcher.Libraries;
 using Lanrafen.Launcher.Libraries.Helper;
 using Lanrafen.Launcher.Models;
@@ -85,7 +84,7 @@ namespace Launcher.Controllers
                     {
                         switch (select)
                         {
-                            case DialogButtonSelect.Yes:
+                            case DialogButtonSelect.Ok:
                                 // The resend runs on a worker task so the dialog callback does not
                                 // wait for the request.
                                 _ = Task.Run(async () =>
@@ -194,7 +193,7 @@ namespace Launcher.Controllers
                 // returned.
                 if (common)
                 {
-                    var err = GetErrorMsg(ae.Message, defKey: _login_default_error_key);
+                    var err = GetErrorMsg(ae.Message, defaultMsgKey: _login_default_error_key);
                     await ShowLoginError(err);
                 }
 
@@ -258,7 +257,7 @@ namespace Launcher.Controllers
                     return;
                 }
 
-                errorMsg = GetErrorMsg(ae.Message, defKey: _login_default_error_key);
+                errorMsg = GetErrorMsg(ae.Message, defaultMsgKey: _login_default_error_key);
             }
             catch (Exception)
             {
@@ -423,7 +422,7 @@ namespace Launcher.Controllers
                 var common = await CommonCheckApiExceptionAsync(ae);
                 // The message is built before the common check, but it is used only when that
                 // check returns true.
-                var err = GetErrorMsg(ae.Message, defKey: "e_error_authcode");
+                var err = GetErrorMsg(ae.Message, defaultMsgKey: "e_error_authcode");
                 if (!common)
                 {
                     return false;
@@ -501,11 +500,11 @@ namespace Launcher.Controllers
                 {
                     // An expired code gets its own message on the resend path, instead of the text
                     // taken from the exception.
-                    message = GetErrorMsg("ExpiredLoginAuthCode_sendmail", defKey: "e_error_code_Error");
+                    message = GetErrorMsg("ExpiredLoginAuthCode_sendmail", defaultMsgKey: "e_error_code_Error");
                 }
                 else
                 {
-                    message = GetErrorMsg(ae.Message, defKey: "e_error_code_Error");
+                    message = GetErrorMsg(ae.Message, defaultMsgKey: "e_error_code_Error");
                 }
                 // Confirming this dialog closes the root window for every error code except
                 // SendMailFailed, which leaves the user on the login screen.
@@ -548,7 +547,7 @@ namespace Launcher.Controllers
                 {
                     switch (select)
                     {
-                        case DialogButtonSelect.Yes:
+                        case DialogButtonSelect.Ok:
                             _windowControlHelper.RootWindowClose();
                             break;
                     }

@@ -114,7 +114,7 @@ namespace Launcher.Controllers
 
                             // Any choice other than OK, including closing the dialog, leaves the
                             // item untouched.
-                            if (select != DialogButtonSelect.OK)
+                            if (select != DialogButtonSelect.Ok)
                             {
                                 return;                                
                             }
@@ -150,7 +150,7 @@ namespace Launcher.Controllers
                         }, (DialogButtonSelect select) => {
 
                             // Only OK toggles the item's use state.
-                            if (select != DialogButtonSelect.OK)
+                            if (select != DialogButtonSelect.Ok)
                             {
                                 return;                                
                             }

@@ -253,9 +253,9 @@ namespace Launcher.Controllers
                     iconUrl = message.info.icon_url
                 }, select =>
                 {
-                    // Any answer other than Yes, including closing the dialog, leaves the message
+                    // Any answer other than Ok, including closing the dialog, leaves the message
                     // in place.
-                    if (select != DialogButtonSelect.Yes)
+                    if (select != DialogButtonSelect.Ok)
                     {
                         return;
                     }
@@ -310,7 +310,7 @@ namespace Launcher.Controllers
                 {
                     // The penalty state is checked before the general error code. A chat penalty
                     // shows its own dialog and sends no action result.
-                    if (responseModel.message_error != SendMessageErrorCode.NoError)
+                    if (responseModel.message_error != SendMessageErrorCode.None)
                     {
                         // Error kinds other than the two penalty kinds leave the message null. The
                         // dialog is then shown with no text.
@@ -332,7 +332,7 @@ namespace Launcher.Controllers
 
                         return;
                     }
-                    if (responseModel.error_code != ErrorCode.NoError)
+                    if (responseModel.error_code != ErrorCode.None)
                     {
                         // The error code is turned into an ApiException, so it takes the same
                         // common-check and action-result path as a failed request.
@@ -607,7 +607,7 @@ namespace Launcher.Controllers
 
                 // A penalty comes back inside a successful response, not as an exception, so it
                 // has to be checked before the message is treated as sent.
-                if (response.message_error != SendMessageErrorCode.NoError)
+                if (response.message_error != SendMessageErrorCode.None)
                 {
                     string message = null;
                     if (response.message_error == SendMessageErrorCode.Penalty)
@@ -854,7 +854,7 @@ namespace Launcher.Controllers
                     iconUrl = group.icon_url
                 }, select =>
                 {
-                    if (select != DialogButtonSelect.Yes)
+                    if (select != DialogButtonSelect.Ok)
                     {
                         return;
                     }
@@ -891,7 +891,7 @@ namespace Launcher.Controllers
                     iconUrl = group.icon_url
                 }, select =>
                 {
-                    if (select != DialogButtonSelect.Yes)
+                    if (select != DialogButtonSelect.Ok)
                     {
                         return;
                     }
@@ -976,7 +976,7 @@ namespace Launcher.Controllers
                     iconUrl = group.icon_url
                 }, select =>
                 {
-                    if (select != DialogButtonSelect.Yes)
+                    if (select != DialogButtonSelect.Ok)
                     {
                         return;
                     }
@@ -1015,7 +1015,7 @@ namespace Launcher.Controllers
                     iconUrl = group.icon_url
                 }, select =>
                 {
-                    if (select != DialogButtonSelect.Yes)
+                    if (select != DialogButtonSelect.Ok)
                     {
                         return;
                     }
@@ -1053,7 +1053,7 @@ namespace Launcher.Controllers
                     iconUrl = group.icon_url
                 }, select =>
                 {
-                    if (select != DialogButtonSelect.Yes)
+                    if (select != DialogButtonSelect.Ok)
                     {
                         return;
                     }
@@ -1676,9 +1676,9 @@ namespace Launcher.Controllers
                             iconUrl = group.icon_url
                         }, select =>
                         {
-                            // Only a refusal sends the failure result. Yes starts the delete, and
+                            // Only a refusal sends the failure result. Ok starts the delete, and
                             // that method reports its own result under "delete_group".
-                            if (select != DialogButtonSelect.Yes)
+                            if (select != DialogButtonSelect.Ok)
                             {
                                 // ディスパッチ
                                 _SendActionResult(actionName, false, null, errorMsg);
@@ -2128,7 +2128,7 @@ namespace Launcher.Controllers
                     iconUrl = account.avatar_url
                 }, select =>
                 {
-                    if (select != DialogButtonSelect.Yes)
+                    if (select != DialogButtonSelect.Ok)
                     {
                         return;
                     }
@@ -2220,7 +2220,7 @@ namespace Launcher.Controllers
                     iconUrl = account.source_url
                 }, select =>
                 {
-                    if (select != DialogButtonSelect.Yes)
+                    if (select != DialogButtonSelect.Ok)
                     {
                         return;
                     }
@@ -2255,7 +2255,7 @@ namespace Launcher.Controllers
                     iconUrl = result.account.source_url
                 }, select =>
                 {
-                    if (select != DialogButtonSelect.Yes)
+                    if (select != DialogButtonSelect.Ok)
                     {
                         return;
                     }
@@ -2312,7 +2312,7 @@ namespace Launcher.Controllers
                     iconUrl = account.avatar_url
                 }, select =>
                 {
-                    if (select != DialogButtonSelect.Yes)
+                    if (select != DialogButtonSelect.Ok)
                     {
                         return;
                     }
@@ -2343,7 +2343,7 @@ namespace Launcher.Controllers
                     iconUrl = account.avatar_url
                 }, select =>
                 {
-                    if (select != DialogButtonSelect.Yes)
+                    if (select != DialogButtonSelect.Ok)
                     {
                         return;
                     }
@@ -2379,7 +2379,7 @@ namespace Launcher.Controllers
                     iconUrl = info.account.source_url
                 }, select =>
                 {
-                    if (select != DialogButtonSelect.Yes)
+                    if (select != DialogButtonSelect.Ok)
                     {
                         return;
                     }
@@ -2411,7 +2411,7 @@ namespace Launcher.Controllers
                     iconUrl = account.avatar_url
                 }, select =>
                 {
-                    if (select != DialogButtonSelect.Yes)
+                    if (select != DialogButtonSelect.Ok)
                     {
                         return;
                     }
@@ -2507,11 +2507,11 @@ namespace Launcher.Controllers
                     parent = WindowType.Social
                 }, select =>
                 {
-                    if (select != DialogButtonSelect.Yes)
+                    if (select != DialogButtonSelect.Ok)
                     {
                         return;
                     }
-                    // The reply is sent only on Yes and has the form "<args>__Yes". The UI gets no
+                    // The reply is sent only on Ok and has the form "<args>__Ok". The UI gets no
                     // reply for other answers.
                     _SendSocialWindow("entering_confirm_social_result", $"{args}__{select.ToString()}");
 
@@ -3080,7 +3080,7 @@ namespace Launcher.Controllers
                 // ディスパッチ
                 _SendActionResult(actionName, true, response.bandana_system_message);
                 // シグナル送信
-                var operationType = method == FriendEditMethod.Delete ? SignalFriendOperationType.Reject : SignalFriendOperationType.Agree;
+                var operationType = method == FriendEditMethod.Delete ? SignalFriendOperationType.Reject : SignalFriendOperationType.Accept;
                 _SendSignalFriendAction(friendAccId, operationType);
                 // The profile is reopened, so its buttons match the new relation.
                 _SendSocialWindow("reopen_profile", friendAccId);

@@ -19,15 +19,12 @@ using Lanrafen.Launcher.Libraries;
 using Lanrafen.Launcher.Libraries.Helper;
 using Lanrafen.Launcher.Models;
 using Lanrafen.Launcher.ViewModels;
-using Lanrafen.Launcher.ViewModels.Social;
 using Lanrafen.Launcher.Resources;
 
 using Lanrafen.Commons;
 using Lanrafen.Commons.Client;
-using Lanrafen.Commons.Models.Entities;
 using Lanrafen.Commons.Models.Protocols;
 using Lanrafen.Commons.Defines;
-using Lanrafen.Commons.Models.Entities.Strage;
 using BsNmp = Lanrafen.Commons.NamedPipe.Models;
 
 namespace Launcher.Controllers

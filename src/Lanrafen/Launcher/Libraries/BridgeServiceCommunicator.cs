@@ -168,7 +168,7 @@ namespace Lanrafen.Launcher.Libraries
 
                 // Any status other than Success becomes a BsException, so callers never see a
                 // failed response object.
-                if (response.result_status != BsErrorCode.Success)
+                if (response.result_status != BsErrorCode.None)
                 {
                     throw new BsException(response.result_status);
                 }
@@ -199,7 +199,7 @@ namespace Lanrafen.Launcher.Libraries
                 var response = await _service.SendMessageFromClient<LauncherActionRequestModel, U>(BridgePatcherPipeName, param);
                 _logger.LogInformation("[response Launcher => BridgeService] " + JsonUtility.ToJson(response));
 
-                if (response.result_status != BsErrorCode.Success)
+                if (response.result_status != BsErrorCode.None)
                 {
                     throw new BsException(response.result_status);
                 }

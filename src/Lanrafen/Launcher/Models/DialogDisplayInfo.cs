@@ -39,6 +39,8 @@ namespace Lanrafen.Launcher.Models
         SocialInfo,
         SocialDelete,
         Maintenance,
-        CheckBoxConfirm
+        CheckBoxConfirm,
+        CheckBoxOn,
+        CheckBoxOff
     }
 }

@@ -7,7 +7,6 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Localization;
 using Microsoft.Extensions.Logging;
 using Lanrafen.Commons.NamedPipe.Models;
-using Lanrafen.Commons.NamedPipe.Packet;
 using Lanrafen.Launcher.Libraries;
 using Lanrafen.Launcher.Libraries.Helper;
 using Lanrafen.Launcher.Resources;

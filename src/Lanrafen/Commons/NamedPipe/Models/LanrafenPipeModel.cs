@@ -344,7 +344,17 @@ namespace Lanrafen.Commons.NamedPipe.Models
         /// <summary>
         /// 再配置中
         /// </summary>
-        Relocating = 3
+        Relocating = 3,
+
+        /// <summary>
+        /// Windowsサービス未登録
+        /// </summary>
+        NotRegistered = 4,
+
+        /// <summary>
+        /// Windowsサービス登録済み（未起動）
+        /// </summary>
+        Registered = 5
     }
 
     /// <summary>

@@ -38,7 +38,7 @@ namespace Lanrafen.Launcher.Libraries.Helper
         private AppStatus _appStatus;
         private bool _socialMaintenance = false;
 
-        private Action _startupTray;
+        private System.Action _startupTray;
         private bool _isStartupTray = false;
 
 
@@ -173,7 +173,7 @@ namespace Lanrafen.Launcher.Libraries.Helper
                 appQuit = !_isStartupTray,
             }, (select) =>
             {
-                if (DialogButtonSelect.ok == select)
+                if (DialogButtonSelect.Ok == select)
                 {
                     // Confirming drops the launcher to tray-only and clears the quit guard, so a
                     // later error can show its own dialog again.
@@ -289,7 +289,7 @@ namespace Lanrafen.Launcher.Libraries.Helper
                 parent = null,
             }, (select) =>
             {
-                if (DialogButtonSelect.ok == select)
+                if (DialogButtonSelect.Ok == select)
                 {
                     _appStatus = AppStatus.TrayOnly;
                     _appBeforeQuit = false;
@@ -323,7 +323,7 @@ namespace Lanrafen.Launcher.Libraries.Helper
                 parent = null,
             }, (select) =>
             {
-                if (DialogButtonSelect.ok == select)
+                if (DialogButtonSelect.Ok == select)
                 {
                     try
                     {
@@ -372,7 +372,7 @@ namespace Lanrafen.Launcher.Libraries.Helper
                 appQuit = true,
             }, (select) =>
             {
-                if (DialogButtonSelect.ok == select)
+                if (DialogButtonSelect.Ok == select)
                 {
                     _windowControlHelper.SetAppQuitPause(true);
                     _windowControlHelper.LauncherUpdateMode(null);
@@ -545,7 +545,7 @@ namespace Lanrafen.Launcher.Libraries.Helper
         /// </summary>
         public void BridgeServiceAction(BsAction action, string message)
         {
-            if (BsAction.AlertAllContentsStopped == action)
+            if (BsAction.Alert == action)
             {
                 // For this action, message is a localisation key, not display text.
                 AlertAll(message);
@@ -817,7 +817,7 @@ namespace Lanrafen.Launcher.Libraries.Helper
             }
         }
 
-        public void SetStartupTray(Action startupTray)
+        public void SetStartupTray(System.Action startupTray)
         {
             this._startupTray = startupTray;
         }
@@ -963,7 +963,7 @@ namespace Lanrafen.Launcher.Libraries.Helper
                                         controlId = "tray_dialog",
                                     }, (select) =>
                                     {
-                                        if (DialogButtonSelect.ok == select)
+                                        if (DialogButtonSelect.Ok == select)
                                         {
                                             StopBridgeService();
                                         }
@@ -1051,7 +1051,7 @@ namespace Lanrafen.Launcher.Libraries.Helper
                     controlId = "app_quit_dialog_display",
                 }, (select) =>
                 {
-                    if (DialogButtonSelect.ok == select)
+                    if (DialogButtonSelect.Ok == select)
                     {
                         _windowControlHelper.RootWindowClose();
                         SetAppStatus(AppStatus.TrayOnly);
@@ -1062,6 +1062,14 @@ namespace Lanrafen.Launcher.Libraries.Helper
             {
                 _windowControlHelper.RootWindowClose();
                 SetAppStatus(AppStatus.TrayOnly);
+            }
+        }
+
+        public void ShowApp()
+        {
+            foreach (var window in _windowControlHelper.GetWindows())
+            {
+                window.Show();
             }
         }
 
@@ -1101,7 +1109,7 @@ namespace Lanrafen.Launcher.Libraries.Helper
                 controlId = "install_command_error_dialog"
             }, (select) =>
             {
-                if (DialogButtonSelect.ok == select)
+                if (DialogButtonSelect.Ok == select)
                 {
                     // The task is not awaited, so the dialog callback returns at once.
                     var task = Task.Run(async () =>
@@ -1183,7 +1191,7 @@ namespace Lanrafen.Launcher.Libraries.Helper
                 controlId = "uninstall_command_error_dialog"
             }, (select) =>
             {
-                if (DialogButtonSelect.ok == select)
+                if (DialogButtonSelect.Ok == select)
                 {
                     var task = Task.Run(async () =>
                     {

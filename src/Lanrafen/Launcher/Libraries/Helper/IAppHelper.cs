@@ -202,6 +202,11 @@ namespace Lanrafen.Launcher.Libraries.Helper
         Task HideApp();
 
         /// <summary>
+        /// Shows the launcher's windows again; the counterpart of HideApp.
+        /// </summary>
+        void ShowApp();
+
+        /// <summary>
         /// ContentMaintenanceダイアログの表示
         /// </summary>
         Task ShowContentMaintenaceDialog(string cuid);

@@ -186,6 +186,7 @@ namespace Lanrafen.Launcher.Libraries.Helper
     {
         Unauthenticated = 0,
         ServerAuthenticated = 70,
+        Original_account_logged_on = 75,
         LoadUserSettingData = 80,
         SignalConnected = 90,
         Completed = 100,

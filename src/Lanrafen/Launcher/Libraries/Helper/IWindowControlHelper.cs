@@ -1,5 +1,4 @@
 using Lanrafen.Commons.Client;
-using Lanrafen.Launcher.Libraries.NamedPipe;
 using Lanrafen.Launcher.Models;
 using ElectronNET.API;
 using System.Threading.Tasks;
@@ -22,6 +21,11 @@ namespace Lanrafen.Launcher.Libraries.Helper
         /// windowId defaults to -1 for callers that pick a window by type alone.
         /// </summary>
         BrowserWindow GetWindow(WindowType windowType, int windowId = -1);
+
+        /// <summary>
+        /// Every open window.
+        /// </summary>
+        IEnumerable<BrowserWindow> GetWindows();
         bool ExistWindow(WindowType windowType);
         BrowserWindow GetWindowByTypeName(string windowTypeIndex);
         /// <summary>

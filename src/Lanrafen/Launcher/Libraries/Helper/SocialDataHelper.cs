@@ -11,7 +11,6 @@ using Lanrafen.Commons.Models.Protocols.Social;
 using Lanrafen.Commons.NamedPipe.Models;
 using Lanrafen.Launcher.Resources;
 using Lanrafen.Launcher.Models;
-using Lanrafen.Launcher.Models.Trophies;
 using Lanrafen.Launcher.ViewModels;
 using System;
 using System.Collections.Generic;
@@ -467,7 +466,7 @@ namespace Lanrafen.Launcher.Libraries.Helper
         }
 
         if (string.IsNullOrWhiteSpace(jsonMessage)) return;
-        if (updateType == MessageUpdateType.None)
+        if (updateType == MessageUpdateType.Replace)
         {
           _SendIpcSocial("show_chat_message", jsonMessage);
         }

@@ -4,15 +4,10 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Win32;
 using Nito.AsyncEx;
 using Lanrafen.Commons;
-using Lanrafen.Commons.ApiRequest.Base;
 using Lanrafen.Commons.Client;
 using Lanrafen.Commons.Defines;
 using Lanrafen.Commons.NamedPipe.Models;
-using Lanrafen.Commons.Toolkit;
-using Lanrafen.Launcher.Defines;
-using Lanrafen.Launcher.MsgProtocroMap;
 using Lanrafen.Launcher.Models;
-using Lanrafen.Launcher.Toolkit;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -291,7 +286,7 @@ namespace Lanrafen.Launcher.Libraries.Helper
         /// </summary>
         /// <param name="milliseconds"></param>
         /// <param name="callback"></param>
-        async Task Polling(int milliseconds, Action callback)
+        async Task Polling(int milliseconds, System.Action callback)
         {
 
             while (!_pollingDispose)
@@ -369,6 +364,11 @@ namespace Lanrafen.Launcher.Libraries.Helper
                   $">>>> [GetWindow] result => type:{windowType} w:null");
                 return result;
             }
+        }
+
+        public IEnumerable<BrowserWindow> GetWindows()
+        {
+            return Electron.WindowManager.BrowserWindows;
         }
 
         public BrowserWindow GetWindowByTypeName(string windowTypeName)
@@ -1722,16 +1722,16 @@ namespace Lanrafen.Launcher.Libraries.Helper
                 OnClick(type, args);
                 _logger.LogDebug($"[ShowDialog] type={type}  args => {args}");
 
-                // Buttons other than Yes and Cancel leave the dialog open and this method still
+                // Buttons other than Ok and Cancel leave the dialog open and this method still
                 // waiting.
-                if (type != DialogButtonSelect.Yes &&
+                if (type != DialogButtonSelect.Ok &&
                     type != DialogButtonSelect.Cancel)
                 {
                     return;
                 }
 
                 //検索条件保存用ダイアログのみの処理
-                if (type == DialogButtonSelect.Yes &&
+                if (type == DialogButtonSelect.Ok &&
                     info.type == DialogType.CheckBoxConfirm &&
                     !string.IsNullOrWhiteSpace(args))
                 {
@@ -1759,7 +1759,7 @@ namespace Lanrafen.Launcher.Libraries.Helper
                 isEnd = true;
             };
 
-            // This method only returns after Yes or Cancel, checking every 25 ms.
+            // This method only returns after Ok or Cancel, checking every 25 ms.
             while (!isEnd)
             {
                 await Task.Delay(25);
@@ -1785,14 +1785,14 @@ namespace Lanrafen.Launcher.Libraries.Helper
                 OnClick(type);
                 _logger.LogDebug($"[ShowDialog] type={type}  args => {args}");
 
-                if (type != DialogButtonSelect.Yes &&
+                if (type != DialogButtonSelect.Ok &&
                     type != DialogButtonSelect.Cancel)
                 {
                     return;
                 }
 
                 //検索条件保存用ダイアログのみの処理
-                if (type == DialogButtonSelect.Yes &&
+                if (type == DialogButtonSelect.Ok &&
                     info.type == DialogType.CheckBoxConfirm &&
                     !string.IsNullOrWhiteSpace(args))
                 {
@@ -1864,7 +1864,7 @@ namespace Lanrafen.Launcher.Libraries.Helper
             try
             {
                 // Only shown in debug mode; this runs after the dialog has been shown and closed
-                // by Yes or Cancel.
+                // by Ok or Cancel.
                 if (!_isDebug)
                 {
                     return;
