@@ -16,7 +16,7 @@ namespace Launcher.Tests
     public class BridgeRuleTests
     {
         [Fact]
-        public async Task ServiceError_BecomesBsExceptionWithItsCode()
+        public async Task Handshake_ListensOnThePipeAndSendsToItsBridgePipe_AndServiceErrorsBecomeBsException()
         {
             var pipe = "lanrafen-test-" + Guid.NewGuid().ToString("N");
             var received = new ConcurrentQueue<LauncherAction>();
@@ -31,9 +31,11 @@ namespace Launcher.Tests
             var communicator = new BridgeServiceCommunicator(NullLogger<BridgeServiceCommunicator>.Instance, service, null);
 
             await communicator.StartSuccess(pipe);
+            var pushReply = await service.SendMessageFromClient<LauncherActionRequestModel, LauncherActionResponseModel>(pipe, new LauncherActionRequestModel { launcher_action = LauncherAction.ResponseInterrupt });
             var state = await communicator.SendLauncherAction<ContentStateRequestModel, ContentStateResultModel>(new ContentStateRequestModel { cuid = "c1" });
             var error = await Assert.ThrowsAsync<BsException>(() => communicator.SendLauncherAction<ContentInstallRequestModel, ContentStateResultModel>(new ContentInstallRequestModel { cuid = "c1" }));
 
+            Assert.Equal("OK", pushReply.result);
             Assert.Equal(ContentState.Standby, state.content_state);
             Assert.Equal(BsErrorCode.ContentMaintenance, error.ErrorCode);
             Assert.Equal(new[] { LauncherAction.CreatedPipe, LauncherAction.ContentState, LauncherAction.ContentInstall }, received.ToArray());

@@ -76,9 +76,9 @@ namespace Launcher.Controllers
                     String modulePath;
                     try
                     {
-                        // MainModule throws Win32Exception for processes this user cannot inspect;
-                        // those are skipped as if they had no path.
-                        modulePath = process.MainModule.FileName;
+                        // MainModule throws Win32Exception (or, off Windows, is null) for processes
+                        // this user cannot inspect; those are skipped as if they had no path.
+                        modulePath = process.MainModule?.FileName ?? "";
                     }
                     catch (System.ComponentModel.Win32Exception)
                     {

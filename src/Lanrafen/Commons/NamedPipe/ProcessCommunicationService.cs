@@ -30,18 +30,28 @@ namespace Lanrafen.Commons.NamedPipe
             }
         }
 
+        /// <summary>
+        /// The pipe listens when this returns.
+        /// </summary>
         public void StartServer(string pipeName, Func<string, string, string> message)
         {
+            var server = NewServer(pipeName);
             Task.Run(async () =>
             {
                 while (true)
                 {
-                    var server = new NamedPipeServerStream(pipeName, PipeDirection.InOut,
-                        NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
                     await server.WaitForConnectionAsync();
-                    _ = Task.Run(() => Answer(server, pipeName, message));
+                    var connected = server;
+                    server = NewServer(pipeName);
+                    _ = Task.Run(() => Answer(connected, pipeName, message));
                 }
             });
+        }
+
+        private static NamedPipeServerStream NewServer(string pipeName)
+        {
+            return new NamedPipeServerStream(pipeName, PipeDirection.InOut,
+                NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
         }
 
         public async Task<U> SendMessageFromClient<T, U>(string pipeName, T message)

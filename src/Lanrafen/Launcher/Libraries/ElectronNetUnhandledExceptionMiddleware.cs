@@ -1,14 +1,13 @@
 using System;
 using System.Threading.Tasks;
-using Lanrafen.Launcher.Libraries.Helper;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Logging;
 
 namespace Lanrafen.Launcher.Libraries
 {
     /// <summary>
-    /// An exception a page request leaves unhandled is logged and, in debug mode, shown in the
-    /// debug error dialog; then it goes on to the error page.
+    /// Logs an exception that a page request leaves unhandled, then passes it on to the error
+    /// page.
     /// </summary>
     public class ElectronNetUnhandledExceptionMiddleware
     {
@@ -19,7 +18,7 @@ namespace Lanrafen.Launcher.Libraries
             _next = next;
         }
 
-        public async Task Invoke(HttpContext ctx, IWindowControlHelper windowControlHelper, ILogger<ElectronNetUnhandledExceptionMiddleware> logger)
+        public async Task Invoke(HttpContext ctx, ILogger<ElectronNetUnhandledExceptionMiddleware> logger)
         {
             try
             {
@@ -28,7 +27,6 @@ namespace Lanrafen.Launcher.Libraries
             catch (Exception e)
             {
                 logger.LogError(e, "[Unhandled] " + ctx.Request.Path);
-                _ = windowControlHelper.ShowDebugErrorDialog(ctx.Request.Path + " : " + e.Message);
                 throw;
             }
         }

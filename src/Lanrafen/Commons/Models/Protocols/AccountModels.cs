@@ -115,6 +115,7 @@ namespace Lanrafen.Commons.Models.Protocols
         public class AvatarInfo
         {
             public string avatar_id;
+            public string source_url;
         }
     }
 

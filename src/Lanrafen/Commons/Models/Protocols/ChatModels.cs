@@ -113,6 +113,7 @@ namespace Lanrafen.Commons.Models.Protocols
         public string acc_id;
         public ChatType chat_type;
         public string target_id;
+        public string message;
     }
 
     /// <summary>

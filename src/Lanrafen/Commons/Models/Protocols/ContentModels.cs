@@ -184,6 +184,8 @@ namespace Lanrafen.Commons.Models.Protocols
     {
         public int terms_id;
         public string confirm_date;
+        public string title;
+        public string text;
     }
 
     /// <summary>

@@ -52,6 +52,9 @@ namespace Lanrafen.Commons.Models.Protocols
     {
         public string acc_id;
         public List<string> inviting_accids;
+        public string name;
+        public string icon_id;
+        public string comment;
     }
 
     /// <summary>
@@ -140,6 +143,7 @@ namespace Lanrafen.Commons.Models.Protocols
         public string group_id;
         public string name;
         public string icon_url;
+        public string comment;
         public string last_message_at;
         public int un_read_num;
         public List<GroupMember> member_list;
@@ -185,6 +189,7 @@ namespace Lanrafen.Commons.Models.Protocols
     public class GroupMember
     {
         public SimpleAccount account;
+        public GroupMemberType member_type;
     }
 
     /// <summary>

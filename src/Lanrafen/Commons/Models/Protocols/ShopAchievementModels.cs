@@ -83,6 +83,8 @@ namespace Lanrafen.Commons.Models.Protocols
     /// </summary>
     public class GetContentAchievementResponseModel
     {
+        public AccountAchievementInfo.ContentInfo content_info;
+        public List<ToSignalSvAchievementRequestModel.ContentInfo> trophies;
     }
 
     /// <summary>
@@ -115,6 +117,7 @@ namespace Lanrafen.Commons.Models.Protocols
         public class ShopItem
         {
             public string item_id;
+            public int price;
             public bool isOwn;
             public bool isUse;
             public string content_unique_id;
