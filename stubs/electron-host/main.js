@@ -119,7 +119,7 @@ function createWindow(o, url) {
 function winInfo(w) {
   let label = '';
   try { label = new URL(w.finalUrl || w.url).pathname.split('/').filter(Boolean)[0] || '/'; } catch { label = w.url; }
-  return { id: w.id, label, url: w.url, finalUrl: w.finalUrl, httpStatus: w.httpStatus, load: w.loadState, parent: w.parent,
+  return { id: w.id, label, url: w.url, finalUrl: w.finalUrl, httpStatus: w.httpStatus, text: w.text, frames: w.frames, load: w.loadState, parent: w.parent,
     visible: w.visible, focused: S.focusedId === w.id, minimized: w.minimized, maximized: w.maximized, closable: w.closable,
     bounds: w.bounds, title: w.title, devtoolsBlocked: w.devtoolsBlocked, newWindowHook: w.newWindowHook, events: [...w.events] };
 }
@@ -192,7 +192,9 @@ function httpGet(url, hops = 0) {
     if (S.cookies.size) headers.Cookie = [...S.cookies].map(([k, v]) => `${k}=${v}`).join('; ');
     const req = http.get(url, { headers, timeout: 60000 }, (res) => {
       storeCookies(res.headers['set-cookie']);
-      res.resume();
+      let html = '';
+      res.setEncoding('utf8');
+      res.on('data', (d) => { html += d; });
       res.on('error', reject);
       res.on('end', () => {
         const loc = res.headers.location;
@@ -202,7 +204,13 @@ function httpGet(url, hops = 0) {
           log(`redirect to ${next} not followed (not a loopback http URL)`);
           return resolve({ status: res.statusCode, finalUrl: next });
         }
-        resolve({ status: res.statusCode, finalUrl: url });
+        // What a person would see: the page's text and its frames (e.g. the sign-in page).
+        const frames = [...html.matchAll(/<iframe[^>]*\ssrc="([^"]+)"/gi)].map((m) => m[1].replace(/&amp;/g, '&'));
+        const text = html.replace(/<(script|style)[\s\S]*?<\/\1>/gi, ' ').replace(/<[^>]+>/g, ' ')
+          .replace(/&#x([0-9a-f]+);/gi, (m, h) => String.fromCodePoint(parseInt(h, 16))).replace(/&#(\d+);/g, (m, d) => String.fromCodePoint(Number(d)))
+          .replace(/&lt;/g, '<').replace(/&gt;/g, '>').replace(/&quot;/g, '"').replace(/&#39;/g, "'").replace(/&amp;/g, '&')
+          .replace(/\s+/g, ' ').trim().slice(0, 1000);
+        resolve({ status: res.statusCode, finalUrl: url, frames, text });
       });
     });
     req.on('timeout', () => req.destroy(new Error('timeout')));
@@ -222,7 +230,7 @@ async function loadPage(w, url) {
     for (const end = Date.now() + 15000; port === S.ports.web && Date.now() < end && !(await canConnect(host, port));) await sleep(100);
     try {
       const r = await httpGet(url);
-      w.httpStatus = r.status; w.finalUrl = r.finalUrl;
+      w.httpStatus = r.status; w.finalUrl = r.finalUrl; w.frames = r.frames || []; w.text = r.text || '';
       log(`loaded win=${w.id} ${url} -> HTTP ${r.status}${r.finalUrl !== url ? ` (after redirects: ${r.finalUrl})` : ''}`);
     } catch (e) {
       ok = false;

@@ -74,6 +74,31 @@ namespace Launcher.Tests
         /// </summary>
         public string Bridge(string command) => new ProcessCommunicationService().SendMessageFromClient("lanrafen-bridge-control", command).GetAwaiter().GetResult();
 
+        /// <summary>
+        /// Submits a form of a page the platform stand-in serves (sign-in, game sign-in), as a
+        /// person does in the window; the page's token comes from its URL.
+        /// </summary>
+        public string SubmitPage(string pageUrl, params (string name, string value)[] fields)
+        {
+            var uri = new Uri(pageUrl);
+            var form = fields.ToList();
+            form.Add(("token", System.Web.HttpUtility.ParseQueryString(uri.Query)["token"]));
+            var content = new FormUrlEncodedContent(form.Select(f => new KeyValuePair<string, string>(f.name, f.value)));
+            return Http.PostAsync(uri.GetLeftPart(UriPartial.Path), content).GetAwaiter().GetResult().Content.ReadAsStringAsync().GetAwaiter().GetResult();
+        }
+
+        /// <summary>
+        /// Loads a page as a window of the launcher would.
+        /// </summary>
+        public string GetPage(string url) => Http.GetStringAsync(url).GetAwaiter().GetResult();
+
+        /// <summary>
+        /// The bridge stand-in's log entries of one launcher, as action names.
+        /// </summary>
+        public List<string> BridgeActions(int pid) => JsonDocument.Parse(Bridge("state")).RootElement.GetProperty("log").EnumerateArray()
+            .Where(e => e.GetProperty("pid").GetInt32() == pid && e.GetProperty("direction").GetString() == "in")
+            .Select(e => e.GetProperty("action").GetString()).ToList();
+
         internal static JsonElement Post(string url, string command)
         {
             var response = Http.PostAsync(url, new StringContent(command, Encoding.UTF8)).GetAwaiter().GetResult();
@@ -162,6 +187,65 @@ namespace Launcher.Tests
         public int WaitWindow(string label)
         {
             return Cmd("wait-window /" + label + "/ 30000").GetProperty("id").GetInt32();
+        }
+
+        public JsonElement Window(int id) => Cmd("windows").EnumerateArray().Single(w => w.GetProperty("id").GetInt32() == id);
+
+        /// <summary>
+        /// The launcher process's id (the bridge stand-in keys its launchers by it).
+        /// </summary>
+        public int Pid => JsonDocument.Parse(new HttpClient().GetStringAsync(_control + "/state").GetAwaiter().GetResult()).RootElement.GetProperty("dotnet").GetProperty("pid").GetInt32();
+
+        /// <summary>
+        /// The first message on the channel after the last command, as its first argument.
+        /// </summary>
+        public string WaitSent(string channel) => Cmd("wait-sent " + channel + " 30000").GetProperty("args")[0].ToString();
+
+        /// <summary>
+        /// Clicks a button of the dialog window (Ok or Cancel), as its page sends it.
+        /// </summary>
+        public void ClickDialog(int dialogWindow, string button = "Ok")
+        {
+            var prefix = "DialogButtonSelect_" + button + "_";
+            var channel = Cmd("channels").EnumerateObject().Where(c => c.Name.StartsWith(prefix) && c.Value.GetInt32() > 0)
+                .OrderBy(c => int.Parse(c.Name.Substring(prefix.Length))).Last().Name;
+            Cmd($"ipc {dialogWindow} {channel}");
+        }
+
+        /// <summary>
+        /// Start-up until the Login window: the Init page asks for the bridge as it does.
+        /// </summary>
+        public int ToLogin()
+        {
+            Cmd("wait-window /(Init|Login)/ 30000");
+            Assert.True(Eventually(() =>
+            {
+                var windows = Windows();
+                windows.Where(w => w.label == "Init").ToList().ForEach(w => Cmd($"ipc {w.id} is_bridgeservice_start_completed"));
+                return windows.Any(w => w.label == "Login");
+            }, 30));
+            return WaitWindow("Login");
+        }
+
+        /// <summary>
+        /// Signs in on the sign-in page the Login window shows, then sends what that page sends.
+        /// </summary>
+        public void SubmitSignIn(StandIns standIns, string name, string password)
+        {
+            var login = ToLogin();
+            standIns.SubmitPage(Window(login).GetProperty("frames")[0].GetString(), ("name", name), ("password", password));
+            Cmd($"ipc {login} get_login_state");
+        }
+
+        /// <summary>
+        /// Signs in and waits for the Main window; returns its id.
+        /// </summary>
+        public int SignIn(StandIns standIns, string name, string password)
+        {
+            SubmitSignIn(standIns, name, password);
+            var home = WaitWindow("Home");
+            WaitSent("init_complete");
+            return home;
         }
 
         public bool WaitExit(int seconds) => _process.WaitForExit(seconds * 1000);

@@ -202,7 +202,7 @@ namespace Launcher.Controllers
             catch (Exception e)
             {
                 OutputErrorException("API(" + api_url + ")", e, true);
-                var err = GetErrorMsg(_login_default_error_key);
+                var err = _localizer.GetString(_login_default_error_key);
                 await ShowLoginError(err);
                 return null;
             }
@@ -243,7 +243,7 @@ namespace Launcher.Controllers
                     if (!response.check_auth_code)
                     {
                         // 認証失敗
-                        errorMsg = GetErrorMsg(_login_default_error_key);
+                        errorMsg = _localizer.GetString(_login_default_error_key);
                     }
                 }
             }
@@ -261,7 +261,7 @@ namespace Launcher.Controllers
             }
             catch (Exception)
             {
-                errorMsg = GetErrorMsg(_login_default_error_key);
+                errorMsg = _localizer.GetString(_login_default_error_key);
             }
 
             // A non-empty message stops the flow here. An AuthenticationFailure with
@@ -342,6 +342,7 @@ namespace Launcher.Controllers
             try
             {
                 // コミュニティサーバーに認証後の情報を送信
+                _signal.CreateConnection(HubType.general, AppSettings.Values[AppSettings.ConnectionStringsSignal]);
                 _socialDataHelper.LoginCompleted(_appHelper.SignalSendMaintenance);
                 // The online state is sent for the account whose settings were just loaded.
                 _signal.Send(HubType.general, GeneralServerHubMethod.SendLoginState, accid, CommunityState.Online.ToString());
