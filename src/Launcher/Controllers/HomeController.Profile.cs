@@ -225,6 +225,10 @@ namespace Launcher.Controllers
                 // If deserializing failed, item is null here; the catch below logs that.
                 switch (item.update_type)
                 {
+                    case AccountUpdateType.name:
+                        item.value = accountData.name;
+                        break;
+
                     case AccountUpdateType.avatar_id:
                         item.value = accountData.avatar_id;
                         break;

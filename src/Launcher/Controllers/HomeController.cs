@@ -1116,7 +1116,7 @@ namespace Launcher.Controllers
         {
             try
             {
-                return ViewComponent("Settings", new { param = "All" });
+                return ViewComponent("Settings", new { mode = "All" });
             }
             catch(Exception e)
             {
@@ -1135,7 +1135,7 @@ namespace Launcher.Controllers
         {
             try
             {
-                return ViewComponent("Settings", new { param = "Total" });
+                return ViewComponent("Settings", new { mode = "Total" });
             }
             catch(Exception e)
             {

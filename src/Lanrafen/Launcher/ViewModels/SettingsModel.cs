@@ -36,10 +36,6 @@ namespace Lanrafen.Launcher.ViewModels
             }
             // Starts as an empty list.
             download_speed_list = new List<SelectListItem>();
-            foreach (LanguageDefine lang in Enum.GetValues(typeof(LanguageDefine)))
-            {
-                language_list.Add(new SelectListItem { Value = ((int)lang).ToString(), Text = lang.ToString() });
-            }
         }
 
         /// <summary>

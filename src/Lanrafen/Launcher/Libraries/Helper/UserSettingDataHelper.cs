@@ -1239,6 +1239,10 @@ namespace Lanrafen.Launcher.Libraries.Helper
                 case "s_performance_achievement":
                     _userData.Options.notification.s_performance_achievement = model.target_value.StringToBool();
                     break;
+                //Language (the value is the LanguageDefine number of the settings page's language_list)
+                case "launcher_language":
+                    SetLanguage(int.Parse(model.target_value));
+                    break;
                 default:
                     result = false;
                     break;
