@@ -359,8 +359,7 @@ public static partial class Api
 
         app.Post<GetAchievementRequestModel>(store, "/api/achievement/get", (r, ctx) =>
         {
-            store.Me(r.acc_id);
-            return new GetAchievementResponseModel();
+            return new GetAchievementResponseModel { achievementInfo = store.Achievement(store.Me(r.acc_id)) };
         });
     }
 

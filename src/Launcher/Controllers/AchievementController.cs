@@ -38,6 +38,26 @@ namespace Launcher.Controllers
             _logger = logger;
         }
         /// <summary>
+        /// 実績ページ表示 (the window's URL when no content is given)
+        /// </summary>
+        /// <returns></returns>
+        public IActionResult Index()
+        {
+            OnUiEvent("close_window", async (args) =>
+            {
+                try
+                {
+                    await _windowControlHelper.CloseWindow(WindowType.Sub);
+                }
+                catch (Exception e)
+                {
+                    OutputErrorException("close_window", e);
+                }
+            });
+            var res = GetAchievement().GetAwaiter().GetResult();
+            return View(new AchievementModel() { isModal = true, useHeader = false, info = res?.achievementInfo });
+        }
+        /// <summary>
         /// 実績詳細ページ表示
         /// </summary>
         /// <returns></returns>

@@ -66,6 +66,7 @@ namespace Lanrafen.Commons.Models.Protocols
     /// </summary>
     public class GetAchievementResponseModel
     {
+        public AccountAchievementInfo achievementInfo;
     }
 
     /// <summary>

@@ -960,6 +960,7 @@ namespace Lanrafen.Launcher.Libraries.Helper
                 {
                     selectItem.isUse = false;
                     ResetSettingsTheme(itemId);
+                    WriteData();
                 }
             }
             return oldItemId;
