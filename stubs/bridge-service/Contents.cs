@@ -726,7 +726,10 @@ namespace Lanrafen.BridgeService
             }
             else if (state == ContentState.NotInstalled)
             {
+                // As after an uninstall, the game login code goes with it.
                 record.installed = false;
+                record.code = null;
+                record.start_params = null;
             }
             var caption = state == ContentState.UpdateRequired ? "Update required"
                 : state == ContentState.Maintenance ? "Maintenance"

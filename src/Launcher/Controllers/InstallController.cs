@@ -155,7 +155,7 @@ namespace Launcher.Controllers
                         parent = WindowType.Install
                     }, (DialogButtonSelect select) =>
                     {
-                        // Only the left button means confirm; any other choice cancels without
+                        // Only the OK button means confirm; any other choice cancels without
                         // further action.
                         if(select != DialogButtonSelect.Ok)
                         {
