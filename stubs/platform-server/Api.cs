@@ -476,7 +476,6 @@ public static partial class Api
             var a = store.Me(r.acc_id);
             var c = store.Content(r.content_unique_id);
             if (store.ContentMaintenance.Contains(c.Cuid)) return new ContentLanrafenAuthcodeResponseModel { is_maintenance = true };
-            if (c.LoginType != LoginType.SSO) throw new ApiError(ErrorCode.InvalidContent);
             var code = Store.NewToken();
             store.AuthCodes[(a.AccId, c.Cuid)] = code;
             return new ContentLanrafenAuthcodeResponseModel { is_maintenance = false, lanrafen_authcode = code };

@@ -7,8 +7,10 @@ using Xunit;
 namespace Launcher.Tests
 {
     /// <summary>
-    /// J15-J18, J23-J29: browsing contents and every content operation, signed in, through the
-    /// Main, Install and Dialog pages and the bridge stand-in's state machine.
+    /// J15-J30: browsing contents, every content operation, play, game login, terms and external
+    /// pages, signed in, through the launcher's pages and the bridge and platform stand-ins. Each
+    /// account agrees to a content's terms in one test only (alice: ALPHA in play, BETA in terms;
+    /// bob: both in the game-login tests).
     /// </summary>
     [Collection("launcher")]
     public class ContentJobTests
@@ -219,11 +221,145 @@ namespace Launcher.Tests
             Assert.Contains("サービスへの要求に失敗しました。", Answer(launcher));
         }
 
-        private LauncherRun SignedIn(out int home)
+        [Fact]
+        public void Play_AsksForTheGameLogin_PlaysThenHidesToTheTray()
+        {
+            using var launcher = SignedIn(out var home);
+            _standIns.Bridge("set-state ALPHA0001 NotInstalled");
+            _standIns.Bridge("set-state ALPHA0001 Standby");
+            Tabs(launcher, home, "ALPHA0001");
+
+            launcher.Cmd($"ipc {home} bs_content_play ALPHA0001");
+            Assert.Equal("ALPHA0001", launcher.WaitSent("content_login"));
+            AgreeTerms(launcher, home, "ALPHA0001", 101);
+
+            Assert.True(LauncherRun.Eventually(() => State("ALPHA0001") == "Playing", 10));
+            Assert.StartsWith("-quality ", Record("ALPHA0001").GetProperty("start_params").GetString());
+            launcher.Cmd("wait-gone /Home/ 30000");
+            Assert.Equal("Standby", State("ALPHA0001"));
+        }
+
+        [Fact]
+        public void BrowserPlay_OpensTheExecuteUrlInTheSystemBrowser()
+        {
+            using var launcher = SignedIn(out var home);
+            Tabs(launcher, home, "GAMMA0003");
+
+            launcher.Cmd($"ipc {home} browser_title_play GAMMA0003");
+
+            Assert.True(LauncherRun.Eventually(() => Externals(launcher).Contains(_standIns.PlatformUrl + "/static/contents/gamma/play.html"), 10));
+        }
+
+        [Fact]
+        public void GameLoginSso_OnceTheTermsAreAgreed_HandsANewCodeToTheService()
+        {
+            using var launcher = SignedIn(out var home, "bob");
+            Tabs(launcher, home, "ALPHA0001");
+            AgreeTerms(launcher, home, "ALPHA0001", 101);
+            var code = Code("ALPHA0001");
+
+            launcher.Cmd($"ipc {home} content_login_instruction ALPHA0001");
+
+            Assert.True(LauncherRun.Eventually(() => Code("ALPHA0001") != code, 10));
+            Assert.DoesNotContain(launcher.Windows(), w => w.label == "Terms");
+            Assert.True(LauncherRun.Eventually(() => _standIns.Platform("logs").EnumerateArray().Count(l => l.GetString().EndsWith("content login log acc-bob ALPHA0001")) == 2, 10));
+        }
+
+        [Fact]
+        public void GameLoginV2_PageResultForAnotherContentIsIgnored_OwnCodeGoesToTheService_MaintenanceShowsTheDialog()
+        {
+            using var launcher = SignedIn(out var home, "bob");
+            Tabs(launcher, home, "BETA0002");
+            AgreeTerms(launcher, home, "BETA0002", 201, 202);
+
+            launcher.Cmd($"ipc {home} content_login_instruction BETA0002");
+            var sub = launcher.WaitWindow("ContentLogin");
+            var page = _standIns.SubmitPage(launcher.Window(sub).GetProperty("frames")[0].GetString(), ("name", "bobby"), ("password", "bob-beta"));
+            var result = System.Net.WebUtility.HtmlDecode(Regex.Match(page, "<pre id=\"content_login_state\">(.*?)</pre>").Groups[1].Value);
+            launcher.Cmd($"ipc {sub} get_content_login_state {Payload(result.Replace("BETA0002", "ALPHA0001"))}");
+            Assert.False(LauncherRun.Eventually(() => launcher.Windows().All(w => w.label != "ContentLogin"), 2));
+            launcher.Cmd($"ipc {sub} get_content_login_state {Payload(result)}");
+            launcher.Cmd("wait-gone /ContentLogin/ 10000");
+            Assert.Equal(Json(result).GetProperty("code").GetString(), Code("BETA0002"));
+
+            _standIns.Platform("content-maintenance BETA0002 on");
+            try
+            {
+                launcher.Cmd($"ipc {home} content_login_instruction BETA0002");
+                Assert.Contains("メンテナンス中", Answer(launcher));
+                launcher.Cmd("wait-gone /ContentLogin/ 10000");
+            }
+            finally
+            {
+                _standIns.Platform("content-maintenance BETA0002 off");
+            }
+        }
+
+        [Fact]
+        public void Terms_AreShownOneByOne_AgreedOnesAreKeptAndTheLoginCompletes()
+        {
+            using var launcher = SignedIn(out var home);
+            Tabs(launcher, home, "BETA0002");
+            var code = Code("BETA0002");
+
+            launcher.Cmd($"ipc {home} content_login_instruction BETA0002");
+            var terms = launcher.WaitWindow("Terms");
+            Assert.Contains("Beta Racers terms of use", launcher.Window(terms).GetProperty("text").GetString());
+            launcher.Cmd($"ipc {terms} content_agree " + Payload(new { cuid = "BETA0002", terms_id = 201, nextTerms = true }));
+            Assert.Contains("privacy notice", launcher.Cmd("wait-window ContentNext 10000").GetProperty("text").GetString());
+            launcher.Cmd($"ipc {terms} content_agree " + Payload(new { cuid = "BETA0002", terms_id = 202, nextTerms = false }));
+            launcher.Cmd("wait-gone /Terms/ 10000");
+
+            Assert.NotEqual(code, Code("BETA0002"));
+            Assert.Contains(_standIns.Platform("logs").EnumerateArray(), l => l.GetString().EndsWith("terms agree log acc-alice BETA0002 202"));
+            launcher.Cmd($"ipc {home} content_login_instruction BETA0002");
+            launcher.WaitWindow("ContentLogin");
+        }
+
+        [Fact]
+        public void ExternalPages_SupportAndHttpLinksOpen_OtherSchemesDoNot()
+        {
+            using var launcher = SignedIn(out var home);
+            Tabs(launcher, home, "ALPHA0001");
+
+            launcher.Cmd($"ipc {home} send_support_page ALPHA0001");
+            launcher.Cmd($"ipc {home} browser_open file:///etc/passwd");
+            launcher.Cmd($"ipc {home} browser_open https://example.com/news");
+
+            Assert.True(LauncherRun.Eventually(() => Externals(launcher).Contains("https://example.com/news"), 10));
+            Assert.Contains(_standIns.PlatformUrl + "/static/contents/alpha/support.html", Externals(launcher));
+            Assert.DoesNotContain("file:///etc/passwd", Externals(launcher));
+        }
+
+        private LauncherRun SignedIn(out int home, string name = "alice")
         {
             var launcher = _standIns.StartLauncher();
-            home = launcher.SignIn(_standIns, "alice", "alice-pass");
+            home = launcher.SignIn(_standIns, name, name + "-pass");
             return launcher;
+        }
+
+        /// <summary>
+        /// Starts the game login of a content whose terms the account has not agreed yet, and
+        /// agrees to each of them on the terms page.
+        /// </summary>
+        private static void AgreeTerms(LauncherRun launcher, int home, string cuid, params int[] termsIds)
+        {
+            launcher.Cmd($"ipc {home} content_login_instruction {cuid}");
+            var terms = launcher.WaitWindow("Terms");
+            foreach (var id in termsIds)
+            {
+                launcher.Cmd($"ipc {terms} content_agree " + Payload(new { cuid, terms_id = id, nextTerms = id != termsIds.Last() }));
+                launcher.Cmd(id != termsIds.Last() ? "wait-window ContentNext 10000" : "wait-gone /Terms/ 10000");
+            }
+        }
+
+        /// <summary>
+        /// The URLs the Electron stand-in was asked to open in the system browser.
+        /// </summary>
+        private static string[] Externals(LauncherRun launcher)
+        {
+            var control = (string)typeof(LauncherRun).GetField("_control", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(launcher);
+            return Json(new System.Net.Http.HttpClient().GetStringAsync(control + "/state").GetAwaiter().GetResult()).GetProperty("externals").EnumerateArray().Select(e => e.GetString()).ToArray();
         }
 
         private static JsonElement Tabs(LauncherRun launcher, int home, string cuid)
@@ -252,6 +388,12 @@ namespace Launcher.Tests
         }
 
         private JsonElement Record(string cuid) => Json(_standIns.Bridge("state")).GetProperty("contents").EnumerateArray().Single(c => c.GetProperty("cuid").GetString() == cuid);
+
+        /// <summary>
+        /// The game login code the bridge stand-in holds for the content (null before any).
+        /// </summary>
+        private string Code(string cuid) => Json(_standIns.Bridge("state")).GetProperty("contents").EnumerateArray().Where(c => c.GetProperty("cuid").GetString() == cuid)
+            .Select(c => c.GetProperty("code").GetString()).FirstOrDefault();
 
         private string State(string cuid) => Record(cuid).GetProperty("content_state_name").GetString();
 

@@ -494,7 +494,7 @@ namespace Launcher.Controllers
             {
                 level = DialogLevel.Error,
                 type = DialogType.Alert,
-                parent = WindowType.Login,
+                parent = WindowType.Sub,
                 title = _localizer["e_error_title"],
                 message = msg
             };
