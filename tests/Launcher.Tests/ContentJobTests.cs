@@ -358,8 +358,7 @@ namespace Launcher.Tests
         /// </summary>
         private static string[] Externals(LauncherRun launcher)
         {
-            var control = (string)typeof(LauncherRun).GetField("_control", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(launcher);
-            return Json(new System.Net.Http.HttpClient().GetStringAsync(control + "/state").GetAwaiter().GetResult()).GetProperty("externals").EnumerateArray().Select(e => e.GetString()).ToArray();
+            return launcher.State().GetProperty("externals").EnumerateArray().Select(e => e.GetString()).ToArray();
         }
 
         private static JsonElement Tabs(LauncherRun launcher, int home, string cuid)

@@ -194,7 +194,12 @@ namespace Launcher.Tests
         /// <summary>
         /// The launcher process's id (the bridge stand-in keys its launchers by it).
         /// </summary>
-        public int Pid => JsonDocument.Parse(new HttpClient().GetStringAsync(_control + "/state").GetAwaiter().GetResult()).RootElement.GetProperty("dotnet").GetProperty("pid").GetInt32();
+        public int Pid => State().GetProperty("dotnet").GetProperty("pid").GetInt32();
+
+        /// <summary>
+        /// The Electron stand-in's whole state (windows, tray, externals opened, dialogs...).
+        /// </summary>
+        public JsonElement State() => JsonDocument.Parse(new HttpClient().GetStringAsync(_control + "/state").GetAwaiter().GetResult()).RootElement;
 
         /// <summary>
         /// The first message on the channel after the last command, as its first argument.
