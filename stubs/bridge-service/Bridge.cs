@@ -52,6 +52,9 @@ namespace Lanrafen.BridgeService
         /// <summary>Seconds a content stays Playing before ContentPlayCompleted (1020) is pushed.</summary>
         public double PlaySeconds = 5;
 
+        /// <summary>The state ServiceState (1021) answers instead of the one from what runs; null: from what runs.</summary>
+        public ServiceState? ReportedServiceState;
+
         /// <summary>Push a ShowToast (5001) when an install or update finishes.</summary>
         public bool FinishToast;
 

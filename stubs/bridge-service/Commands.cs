@@ -35,6 +35,7 @@ namespace Lanrafen.BridgeService
   phase-time <seconds>                         how long each phase of an operation lasts
   finish-toast on|off                          push a toast when an install or update finishes
   hold-echo on|off                             leave handshakes unanswered while on (a service still starting)
+  service-state <ServiceState>|auto            answer ServiceState 1021 with this state (e.g. Registered: the Windows service is registered, not started); auto: from what runs
   state                                        JSON: launchers, contents, options, log
   contents                                     one line per content
   clear-log                                    empty the log
@@ -254,6 +255,21 @@ namespace Lanrafen.BridgeService
                         FinishToast = value == "on";
                     }
                     return command + " " + value;
+                }
+
+                case "service-state":
+                {
+                    var stateText = NextToken(ref rest);
+                    ServiceState state = default;
+                    if (stateText != "auto" && !TryParseEnum(stateText, out state))
+                    {
+                        return "usage: service-state <ServiceState>|auto";
+                    }
+                    lock (_gate)
+                    {
+                        ReportedServiceState = stateText == "auto" ? (ServiceState?)null : state;
+                        return "service-state " + (ReportedServiceState?.ToString() ?? "auto");
+                    }
                 }
 
                 case "state":

@@ -422,10 +422,14 @@ namespace Lanrafen.BridgeService
         }
 
         /// <summary>
-        /// serviceState from what runs. Callers hold the lock.
+        /// serviceState from what runs, unless the service-state command set one. Callers hold the lock.
         /// </summary>
         private ServiceState CurrentServiceState()
         {
+            if (ReportedServiceState.HasValue)
+            {
+                return ReportedServiceState.Value;
+            }
             var running = _contents.Values.Select(r => r.operation).ToList();
             if (running.Contains("install") || running.Contains("update"))
             {

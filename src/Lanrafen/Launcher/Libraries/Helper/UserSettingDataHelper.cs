@@ -1107,6 +1107,9 @@ namespace Lanrafen.Launcher.Libraries.Helper
                     case ToastKey.ContentStartLauncherMinimize:
                         result = _userData.Options.notification.n_content_start_launcher_minimize;
                         break;
+                    case ToastKey.PerformanceAchievement:
+                        result = _userData.Options.notification.n_performance_achievement;
+                        break;
                     case ToastKey.All:
                     case ToastKey.User:
                         result = _userData.Options.notification.notification_function_display;
@@ -1159,6 +1162,9 @@ namespace Lanrafen.Launcher.Libraries.Helper
                         break;
                     case ToastKey.ContentStartLauncherMinimize:
                         result = _userData.Options.notification.s_content_start_launcher_minimize;
+                        break;
+                    case ToastKey.PerformanceAchievement:
+                        result = _userData.Options.notification.s_performance_achievement;
                         break;
                     case ToastKey.All:
                     case ToastKey.User:
