@@ -44,6 +44,7 @@ namespace Lanrafen.BridgeService
         private long _seq;
         private int _quitCount;
         private int _stopServiceCount;
+        private int _launcherUpdateCount;
         private Timer _timer;
 
         /// <summary>Seconds each phase of an install, update, uninstall, check or relocation takes.</summary>

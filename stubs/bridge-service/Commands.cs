@@ -331,6 +331,7 @@ namespace Lanrafen.BridgeService
                     finish_toast = FinishToast,
                     quit_count = _quitCount,
                     stop_service_count = _stopServiceCount,
+                    launcher_update_count = _launcherUpdateCount,
                     launchers = _launchers.Values.OrderBy(l => l.pid).ToList(),
                     contents = _contents.Values.OrderBy(r => r.cuid).ToList(),
                     options = _options.ToList(),

@@ -324,15 +324,15 @@ namespace Lanrafen.BridgeService
         private string LauncherUpdate(LauncherInfo launcher, LauncherUpdateRequestModel request)
         {
             // The contents the launcher names are updated; with isForceUpdate the end of the last
-            // one is told with ForceUpdateFinish (2004), which makes the launcher quit.
-            if (request.contents == null || request.contents.Count == 0)
-            {
-                return Ok();
-            }
+            // one is told with ForceUpdateFinish (2004), which makes the launcher quit. A downloaded
+            // launcher (isLauncherUpdate) is for the starter to install: the real service starts it;
+            // here it is counted, and the launcher is told to quit (QuitTray 6001) unless a forced
+            // update still runs.
+            bool forced;
             lock (_gate)
             {
                 var started = new List<string>();
-                foreach (var cuid in request.contents.Where(IsValidCuid).Distinct())
+                foreach (var cuid in (request.contents ?? new List<string>()).Where(IsValidCuid).Distinct())
                 {
                     var record = Record(cuid);
                     if (record.installed && record.operation == "" && record.content_state != ContentState.Maintenance)
@@ -348,12 +348,22 @@ namespace Lanrafen.BridgeService
                         started.Add(cuid);
                     }
                 }
-                if (request.isForceUpdate && started.Count > 0)
+                forced = request.isForceUpdate && started.Count > 0;
+                if (forced)
                 {
                     _forceUpdate = new HashSet<string>(started);
                     _forceUpdatePid = launcher?.pid ?? 0;
                 }
+                if (request.isLauncherUpdate)
+                {
+                    _launcherUpdateCount++;
+                }
                 SaveService();
+            }
+            if (request.isLauncherUpdate && !forced && launcher != null)
+            {
+                var pid = launcher.pid;
+                Later(() => PushOwner(pid, LauncherAction.QuitTray, null), 500);
             }
             return Ok();
         }

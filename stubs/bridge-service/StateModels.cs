@@ -172,6 +172,8 @@ namespace Lanrafen.BridgeService
         public bool finish_toast;
         public int quit_count;
         public int stop_service_count;
+        /// <summary>LauncherUpdate (1018) requests that brought a downloaded launcher.</summary>
+        public int launcher_update_count;
         public List<LauncherInfo> launchers;
         public List<ContentRecord> contents;
         public List<ServiceOption> options;

@@ -69,7 +69,8 @@ public static partial class Api
     public static AppVersionInfo AppVersion(Store store)
     {
         var latest = Version.TryParse(store.Seed.App.Version, out var v) && v > store.MinVersion ? v : store.MinVersion;
-        return new AppVersionInfo { version = latest.ToString(), update_url = store.Abs(store.Seed.App.UpdateUrl) ?? "" };
+        var url = store.Seed.App.UpdateUrl ?? "";
+        return new AppVersionInfo { version = latest.ToString(), update_url = url.StartsWith("/") ? store.BaseUrl + url : url };
     }
 
     /// <summary>Maps one API path: reads TReq with JsonUtility, runs the handler under the store lock, writes its answer.</summary>
@@ -130,6 +131,14 @@ public static partial class Api
     private static void MapLogin(WebApplication app, Store store)
     {
         app.MapPost("/api/app/version", () => Results.Text(JsonUtility.SerializeToString(AppVersion(store)), "application/json; charset=utf-8"));
+        // The package of the latest launcher version, at the path update_url names.
+        app.MapGet("/update/{name}", (string name) =>
+        {
+            var latest = AppVersion(store);
+            return latest.update_url.EndsWith("/update/" + name)
+                ? Results.Bytes(System.Text.Encoding.UTF8.GetBytes($"Lanrafen launcher {latest.version} update package\n"), "application/octet-stream")
+                : Results.NotFound();
+        });
 
         app.Post<GetAccessUrlRequestModel>(store, "/api/login/url", (r, ctx) =>
         {

@@ -3,7 +3,8 @@
 //   or the value of the field whose id data-input names (a checkbox gives "true"/"false";
 //   data-input="a b" sends the fields as one JSON object keyed by id).
 // data-ipc-interval="ms": sends the element's channel once now and then every ms.
-// data-show="channel ...": shows what arrives on those channels in the element.
+// data-show="channel ...": shows what arrives on those channels in the element (a message that
+//   carries nothing shows the element's data-show-empty text).
 const { ipcRenderer } = require('electron');
 
 function fieldValue(id) {
@@ -31,6 +32,6 @@ document.querySelectorAll('[data-ipc-interval]').forEach(el => {
 
 document.querySelectorAll('[data-show]').forEach(el => {
     el.dataset.show.split(' ').forEach(channel => ipcRenderer.on(channel, (event, ...args) => {
-        el.textContent = args.join(' ');
+        el.textContent = args.length ? args.join(' ') : (el.dataset.showEmpty || '');
     }));
 });
