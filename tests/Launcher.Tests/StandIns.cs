@@ -168,6 +168,7 @@ namespace Launcher.Tests
     /// </summary>
     public sealed class LauncherRun : IDisposable
     {
+        private static readonly HttpClient Http = new HttpClient();
         private readonly Process _process;
         private readonly string _control;
 
@@ -199,7 +200,7 @@ namespace Launcher.Tests
         /// <summary>
         /// The Electron stand-in's whole state (windows, tray, externals opened, dialogs...).
         /// </summary>
-        public JsonElement State() => JsonDocument.Parse(new HttpClient().GetStringAsync(_control + "/state").GetAwaiter().GetResult()).RootElement;
+        public JsonElement State() => JsonDocument.Parse(Http.GetStringAsync(_control + "/state").GetAwaiter().GetResult()).RootElement;
 
         /// <summary>
         /// The first message on the channel after the last command, as its first argument.
@@ -226,8 +227,13 @@ namespace Launcher.Tests
             Assert.True(Eventually(() =>
             {
                 var windows = Windows();
-                windows.Where(w => w.label == "Init").ToList().ForEach(w => Cmd($"ipc {w.id} is_bridgeservice_start_completed"));
-                return windows.Any(w => w.label == "Login");
+                if (windows.Any(w => w.label == "Login"))
+                {
+                    return true;
+                }
+                // The Init window may close between the listing and the send; the next round sees Login.
+                windows.Where(w => w.label == "Init").ToList().ForEach(w => Http.PostAsync(_control + "/cmd", new StringContent($"ipc {w.id} is_bridgeservice_start_completed")).Wait());
+                return false;
             }, 30));
             return WaitWindow("Login");
         }
