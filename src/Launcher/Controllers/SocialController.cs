@@ -2578,6 +2578,14 @@ namespace Launcher.Controllers
                 }
                 _SendFriendList(FriendType.Requests, _socialDataHelper.GetFriendList(FriendType.Requests));
             }
+            else if (FriendType.Block.ToString() == targetType)
+            {
+                if (await _GetBlockAccountList() == null)
+                {
+                    return;
+                }
+                _SendFriendList(FriendType.Block, _socialDataHelper.GetFriendList(FriendType.Block));
+            }
             else
             {
                 // フレンドタイプの不正な指定は受け付けない。

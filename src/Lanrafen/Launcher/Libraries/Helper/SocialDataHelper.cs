@@ -1293,7 +1293,7 @@ namespace Lanrafen.Launcher.Libraries.Helper
     {
       // Contains is ordinal and case-sensitive here. A null name throws.
       List<SimpleAccount> result = _friendAccountList
-                  .Where(x => x.account.name.Contains(searchWord))
+                  .Where(x => x.friendType == friendType && x.account.name.Contains(searchWord))
                   .Select(x => x.account)
                   .ToList();
       return _SortList(result);

@@ -1001,6 +1001,10 @@ namespace Lanrafen.Launcher.Libraries.Helper
         /// <returns>作成したWindow</returns>
         public async Task<BrowserWindow> CreateSocialWindow(string param = "")
         {
+            if (string.IsNullOrWhiteSpace(param))
+            {
+                param = GetRootUrl("Social/Index");
+            }
             var op = new BrowserWindowOptions()
             {
                 TitleBarStyle = TitleBarStyle.hidden,
