@@ -49,7 +49,7 @@ namespace Launcher.Tests
         public void TraySwitch_ShowsOnlyTheTray_ClickOpensAWindow_QuitItemEndsTheLauncher()
         {
             using var launcher = _standIns.StartLauncher("--tray");
-            Assert.True(LauncherRun.Eventually(() => launcher.Cmd("tray").ValueKind != System.Text.Json.JsonValueKind.Null, 30));
+            Assert.True(LauncherRun.Eventually(() => launcher.Cmd("tray") is { ValueKind: System.Text.Json.JsonValueKind.Object } t && t.GetProperty("clickId").ValueKind != System.Text.Json.JsonValueKind.Null, 30));
             var tray = launcher.Cmd("tray");
 
             Assert.Empty(launcher.Windows());
@@ -64,8 +64,18 @@ namespace Launcher.Tests
         [Fact]
         public void WindowMinimise_TakesTheWindowTypeName_AndIgnoresAnUnknownOne()
         {
+            // The Init window shows only while the bridge has not answered, as in the start-up test.
+            _standIns.Bridge("hold-echo on");
             using var launcher = _standIns.StartLauncher();
-            var init = launcher.WaitWindow("Init");
+            int init;
+            try
+            {
+                init = launcher.WaitWindow("Init");
+            }
+            finally
+            {
+                _standIns.Bridge("hold-echo off");
+            }
             launcher.Cmd("wait-channel act_window_min 30000");
             bool Minimised() => launcher.Cmd("windows").EnumerateArray().Single(w => w.GetProperty("id").GetInt32() == init).GetProperty("minimized").GetBoolean();
 

@@ -9,10 +9,11 @@ using Xunit;
 namespace Launcher.Tests
 {
     /// <summary>
-    /// J36-J45: the Social window, chat terms and friends, with Alice and Bob on two launchers side by side.
+    /// J36-J45: the Social window, chat terms and friends, with Alice and Bob on two launchers side by side
+    /// (J46-J48 in SocialChatJobTests.cs).
     /// </summary>
     [Collection("launcher")]
-    public class SocialJobTests : IClassFixture<SocialJobTests.Pair>
+    public partial class SocialJobTests : IClassFixture<SocialJobTests.Pair>
     {
         /// <summary>
         /// Alice and Bob signed in on two launchers, each with its Social window open and its lists loaded.
@@ -118,8 +119,7 @@ namespace Launcher.Tests
             Unfriend();
             var seq = Seq(Bob);
             Ipc(Bob, _pair.BobSocial, "request_friend_friendcode", "0000000000000000");
-            var unknown = Got(Bob, seq, "social_action_result");
-            Assert.Contains("\"action_type\":\"friend_request_Add\",\"is_success\":false", unknown);
+            Got(Bob, seq, "social_action_result", "\"action_type\":\"friend_request_Add\",\"is_success\":false");
             Assert.DoesNotContain(Bob.Windows(), w => w.label == "Dialog");
 
             seq = Seq(Alice);
@@ -133,6 +133,7 @@ namespace Launcher.Tests
             Ipc(Bob, _pair.BobSocial, "request_friend_delete_side", "acc-alice");
             Confirm(Bob);
             Assert.True(LauncherRun.Eventually(() => !Strings(State("acc-alice"), "pending").Contains("acc-bob"), 10));
+            Befriend();
         }
 
         [Fact]
@@ -147,8 +148,9 @@ namespace Launcher.Tests
 
             Request();
             seq = Seq(Bob);
+            var aliceSeq = Seq(Alice);
             Ipc(Alice, _pair.AliceSocial, "pending_friend_accept", "acc-bob");
-            Assert.Contains("\"is_success\":true", Alice.WaitSent("social_action_result"));
+            Got(Alice, aliceSeq, "social_action_result", "pending_friend_result_Add\",\"is_success\":true");
             Got(Bob, seq, "update_friend_list", "acc-alice", "\"friend_type\":0");
             Assert.Contains("acc-alice", Strings(State("acc-bob"), "friends"));
         }
@@ -158,14 +160,16 @@ namespace Launcher.Tests
         {
             Befriend();
             var seq = Seq(Bob);
+            var aliceSeq = Seq(Alice);
             Ipc(Alice, _pair.AliceSocial, "friend_delete_profile", "acc-bob");
             Confirm(Alice);
 
-            Assert.Contains("\"action_type\":\"delete_friend_result\",\"is_success\":true", Alice.WaitSent("social_action_result"));
+            Got(Alice, aliceSeq, "social_action_result", "\"action_type\":\"delete_friend_result\",\"is_success\":true");
             Assert.Equal("acc-alice", Got(Bob, seq, "delete_friend"));
             Assert.DoesNotContain("acc-bob", Strings(State("acc-alice"), "friends"));
             Ipc(Alice, _pair.AliceSocial, "friend_delete_profile", "acc-bob");
             Assert.False(LauncherRun.Eventually(() => Alice.Windows().Any(w => w.label == "Dialog"), 2));
+            Befriend();
         }
 
         [Fact]
@@ -175,16 +179,17 @@ namespace Launcher.Tests
             Ipc(Alice, _pair.AliceSocial, "block_acc_delete", "acc-bob");
             Ipc(Alice, _pair.AliceSocial, "block_acc", "acc-bob");
             var seq = Seq(Bob);
+            var aliceSeq = Seq(Alice);
             var confirm = Confirm(Alice);
             Assert.Contains("ブロック", confirm);
             Assert.DoesNotContain("解除", confirm);
-            Assert.Contains("block_acc_Add\",\"is_success\":true", Alice.WaitSent("social_action_result"));
+            Got(Alice, aliceSeq, "social_action_result", "block_acc_Add\",\"is_success\":true");
             Got(Bob, seq, "delete_friend");
             Assert.Equal(new[] { "acc-bob" }, Strings(State("acc-alice"), "blocks"));
 
             seq = Seq(Bob);
             Ipc(Bob, _pair.BobSocial, "request_friend_or_pending_friend_accept", "acc-alice");
-            Assert.Contains("is_success\":false", Got(Bob, seq, "social_action_result"));
+            Got(Bob, seq, "social_action_result", "friend_request_Add_tooltip\",\"is_success\":false");
             Confirm(Bob);
 
             seq = Seq(Alice);
@@ -193,6 +198,7 @@ namespace Launcher.Tests
             Ipc(Alice, _pair.AliceSocial, "block_acc_delete", "acc-bob");
             Confirm(Alice);
             Assert.True(LauncherRun.Eventually(() => Strings(State("acc-alice"), "blocks").Length == 0, 10));
+            Befriend();
         }
 
         [Fact]
@@ -242,7 +248,7 @@ namespace Launcher.Tests
 
         // ------------------------------------------------------------------ helpers
 
-        private static int OpenSocial(LauncherRun launcher, int home)
+        internal static int OpenSocial(LauncherRun launcher, int home)
         {
             Ipc(launcher, home, "show_social_window", "");
             var social = launcher.WaitWindow("Social");
@@ -254,16 +260,16 @@ namespace Launcher.Tests
         /// <summary>
         /// Sends what a page sends: the payload always as a string.
         /// </summary>
-        private static void Ipc(LauncherRun launcher, int window, string channel, string payload) =>
+        internal static void Ipc(LauncherRun launcher, int window, string channel, string payload) =>
             launcher.Cmd($"ipc {window} {channel} {JsonSerializer.Serialize(payload)}");
 
-        private static int Seq(LauncherRun launcher) =>
+        internal static int Seq(LauncherRun launcher) =>
             launcher.Cmd("sent 1").EnumerateArray().Select(m => m.GetProperty("seq").GetInt32()).DefaultIfEmpty(0).Last();
 
         /// <summary>
         /// The first argument of the first message on the channel after seq that contains the text.
         /// </summary>
-        private static string Got(LauncherRun launcher, int seq, string channel, params string[] texts)
+        internal static string Got(LauncherRun launcher, int seq, string channel, params string[] texts)
         {
             string found = null;
             Assert.True(LauncherRun.Eventually(() => (found = launcher.Cmd("sent 400").EnumerateArray()
@@ -275,12 +281,13 @@ namespace Launcher.Tests
         /// <summary>
         /// Clicks OK on the dialog that opens; returns its page text.
         /// </summary>
-        private static string Confirm(LauncherRun launcher)
+        internal static string Confirm(LauncherRun launcher)
         {
-            var dialog = launcher.WaitWindow("Dialog");
+            launcher.WaitWindow("Dialog");
+            var dialog = launcher.Windows().Where(w => w.label == "Dialog").Max(w => w.id);
             var text = launcher.Window(dialog).GetProperty("text").GetString();
             launcher.ClickDialog(dialog);
-            launcher.Cmd("wait-gone /Dialog/ 30000");
+            Assert.True(LauncherRun.Eventually(() => launcher.Windows().All(w => w.id != dialog), 30));
             return text;
         }
 

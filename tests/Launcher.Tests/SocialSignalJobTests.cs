@@ -1,0 +1,70 @@
+using System;
+using System.Linq;
+using System.Text.Json;
+using System.Threading.Tasks;
+using Xunit;
+using static Launcher.Tests.SocialJobTests;
+
+namespace Launcher.Tests
+{
+    /// <summary>
+    /// J49: what the signal hub sends reaches the other launchers. Apart from J36-J48, since maintenance
+    /// reaches every launcher that is connected.
+    /// </summary>
+    [Collection("launcher")]
+    public class SocialSignalJobTests
+    {
+        private readonly StandIns _standIns;
+
+        public SocialSignalJobTests(StandIns standIns)
+        {
+            _standIns = standIns;
+        }
+
+        [Fact]
+        public void J49_Notifications_PresenceProfilePlayAchievementAndMaintenance_ReachTheOtherLaunchers()
+        {
+            using var alice = _standIns.StartLauncher();
+            using var bob = _standIns.StartLauncher();
+            using var erin = _standIns.StartLauncher();
+            var homes = new[] { (alice, "alice"), (bob, "bob"), (erin, "erin") }.Select(s => Task.Run(() => s.Item1.SignIn(_standIns, s.Item2, s.Item2 + "-pass"))).ToArray();
+            var bobSocial = OpenSocial(bob, homes[1].Result);
+            var comment = _standIns.Platform("state acc-alice").GetProperty("comment").GetString();
+
+            var seq = Seq(bob);
+            Ipc(alice, homes[0].Result, "change_community_state", "3");
+            Got(bob, seq, "update_friend_profile", "\"acc_id\":\"acc-alice\"", "\"community_state\":3");
+            Ipc(alice, homes[0].Result, "change_community_state", "1");
+            Got(bob, seq, "update_friend_profile", "\"acc_id\":\"acc-alice\"", "\"community_state\":1");
+
+            seq = Seq(bob);
+            var play = "Boss " + Guid.NewGuid().ToString("N").Substring(0, 6);
+            Ipc(alice, homes[0].Result, "change_profile", JsonSerializer.Serialize(new { update_type = 2, value = play }));
+            Got(bob, seq, "update_friend_profile", "\"acc_id\":\"acc-alice\"");
+            Ipc(alice, homes[0].Result, "change_profile", JsonSerializer.Serialize(new { update_type = 2, value = comment }));
+            Assert.True(LauncherRun.Eventually(() => _standIns.Platform("state acc-alice").GetProperty("comment").GetString() == comment, 10));
+            _standIns.Platform($"play-state acc-alice ALPHA0001 \"{play}\"");
+            Got(bob, seq, "update_friend_profile", play);
+
+            var erinSeq = Seq(erin);
+            _standIns.Platform("achievement acc-erin GAMMA0003 1");
+            Got(erin, erinSeq, "update_achievement", "GAMMA0003");
+            Got(erin, erinSeq, "update_achievement_content", "GAMMA0003");
+
+            try
+            {
+                _standIns.Platform("social-maintenance on");
+                bob.Cmd("wait-gone /Social/ 30000");
+                Assert.True(LauncherRun.Eventually(() => bob.Windows().Any(w => w.label == "Dialog"), 30));
+                _standIns.Platform("maintenance on");
+                alice.Cmd("wait-gone /Home/ 30000");
+                Assert.True(LauncherRun.Eventually(() => alice.Windows().Any(w => w.label == "Dialog"), 30));
+            }
+            finally
+            {
+                _standIns.Platform("maintenance off");
+                _standIns.Platform("social-maintenance off");
+            }
+        }
+    }
+}
