@@ -148,7 +148,7 @@ public static partial class Api
             // A device remembered at an earlier sign-in is signed in at once when the launcher asks for auto login.
             if (r.auto_login && store.RememberedDevices.TryGetValue(r.device_id, out var acc)) session.AccId = acc;
             store.LoginSessions[token] = session;
-            return new GetAccessUrlResponseModel { access_url = $"{Base(ctx)}/login?token={token}", access_token = token, cache_clear_date = "" };
+            return new GetAccessUrlResponseModel { access_url = $"{Base(ctx)}/login?token={token}", access_token = token, cache_clear_date = store.CacheClearDate };
         });
 
         app.Post<GetLoginStateRequestModel>(store, "/api/login/state", (r, ctx) =>

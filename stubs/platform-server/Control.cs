@@ -22,6 +22,7 @@ public class Control
         "expire-code <acc_id>                   let that account's mail codes expire\n" +
         "state <acc_id>                         coins, items, friends, groups, presence of an account\n" +
         "min-version <version>                  minimum launcher version (X-App-Version below it: NotPlayableVersion)\n" +
+        "cache-clear <date|off>                 cache_clear_date of /api/login/url (\"yyyy-MM-dd HH:mm:ssZ\")\n" +
         "logs                                   the last log lines (sign-ins, log/save calls, exchanges)\n" +
         "help                                   this text\n" +
         "Quote an argument that has spaces: maintenance on \"Big update\" \"Back at noon\"";
@@ -169,6 +170,10 @@ public class Control
                     if (!Version.TryParse(Arg(a, 1, "version"), out var v)) throw new ControlError("not a version: " + a[1]);
                     lock (_store.Sync) _store.MinVersion = v;
                     result = new { min_version = v.ToString() };
+                    break;
+                case "cache-clear":
+                    lock (_store.Sync) _store.CacheClearDate = Arg(a, 1, "date") == "off" ? "" : a[1];
+                    result = new { cache_clear_date = _store.CacheClearDate };
                     break;
                 case "logs":
                     lock (_store.Sync) result = _store.Logs.TakeLast(50).ToList();

@@ -49,6 +49,7 @@ public class AppInfo
     public string Version { get; set; } = "1.0.0.0";
     public string MinLauncherVersion { get; set; } = "0.0.0.0";
     public string UpdateUrl { get; set; } = "";
+    public string CacheClearDate { get; set; } = "";
 }
 
 public class AvatarSeed

@@ -94,6 +94,7 @@ public partial class Store
     public bool SocialMaintenance;
     public readonly HashSet<string> ContentMaintenance = new();
     public Version MinVersion;
+    public string CacheClearDate;
 
     private long _seq;
     private int _groupSeq;
@@ -102,6 +103,7 @@ public partial class Store
     {
         Seed = seed;
         MinVersion = Version.TryParse(seed.App.MinLauncherVersion, out var v) ? v : new Version(0, 0);
+        CacheClearDate = seed.App.CacheClearDate;
         foreach (var a in seed.Accounts) Accounts[a.AccId] = a;
         foreach (var c in seed.Contents) Contents[c.Cuid] = c;
         foreach (var g in seed.Groups)
