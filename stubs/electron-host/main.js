@@ -17,12 +17,12 @@ const { Server } = require('socket.io');
 
 // ---------------------------------------------------------------- command line
 const HOST_OPTIONS = { 'control-port': 'controlPort', 'socket-port': 'socketPort', 'web-port': 'webPort',
-  'load-delay': 'loadDelay', 'late-reg-ms': 'lateRegMs', 'allow-relaunch': 'allowRelaunch' };
-const opt = { controlPort: 0, socketPort: 0, webPort: 0, loadDelay: 200, lateRegMs: 2000, allowRelaunch: false };
+  'renderer-start': 'rendererStart', 'load-delay': 'loadDelay', 'late-reg-ms': 'lateRegMs', 'allow-relaunch': 'allowRelaunch' };
+const opt = { controlPort: 0, socketPort: 0, webPort: 0, rendererStart: 300, loadDelay: 200, lateRegMs: 2000, allowRelaunch: false };
 
 function usage(msg) {
   process.stderr.write(`${msg}\nusage: node main.js [--host-control-port=N] [--host-socket-port=N] [--host-web-port=N]` +
-    ` [--host-load-delay=ms] [--host-late-reg-ms=ms] [--host-allow-relaunch] [app switches ...] -- <.NET command ...>\n`);
+    ` [--host-renderer-start=ms] [--host-load-delay=ms] [--host-late-reg-ms=ms] [--host-allow-relaunch] [app switches ...] -- <.NET command ...>\n`);
   process.exit(2);
 }
 
@@ -223,6 +223,11 @@ async function loadPage(w, url) {
   const gen = ++w.loadGen;
   Object.assign(w, { url, loadState: 'loading', httpStatus: null, finalUrl: null });
   w.loads++;
+  // A new window's page is requested once its renderer has started, as in Electron. This also keeps
+  // the page's IPC registrations apart from what .NET sends just after creating the window: the
+  // socket.io client of ElectronNET 13.5.1 can repeat or reorder emits made by two threads at once.
+  if (w.loads === 1) await sleep(opt.rendererStart);
+  if (gen !== w.loadGen || !S.windows.has(w.id)) return;
   let ok = true;
   if (isLoopbackHttp(url)) {
     const u = new URL(url);

@@ -179,8 +179,12 @@ namespace Launcher.Tests
             launcher.Cmd($"ipc {home} bs_change_setting " + Payload(new { target_name = "install_location", cuid = "ALPHA0001", target_value = from }));
             launcher.WaitSent("setting_change_result");
             _standIns.Bridge("set-state ALPHA0001 Standby");
-            launcher.Cmd($"ipc {home} get_content_options ALPHA0001");
-            Assert.Equal(from, Json(launcher.WaitSent("update_content_options")).GetProperty("options").GetProperty("install_location").GetString());
+            // The launcher's own reload after the change may still be under way and land last.
+            Assert.True(LauncherRun.Eventually(() =>
+            {
+                launcher.Cmd($"ipc {home} get_content_options ALPHA0001");
+                return Json(launcher.WaitSent("update_content_options")).GetProperty("options").GetProperty("install_location").GetString() == from;
+            }, 10));
 
             launcher.Cmd($"ipc {home} content_select_directory ALPHA0001");
             var dialog = launcher.WaitWindow("Dialog");
