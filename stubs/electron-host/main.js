@@ -119,7 +119,7 @@ function createWindow(o, url) {
 function winInfo(w) {
   let label = '';
   try { label = new URL(w.finalUrl || w.url).pathname.split('/').filter(Boolean)[0] || '/'; } catch { label = w.url; }
-  return { id: w.id, label, url: w.url, finalUrl: w.finalUrl, httpStatus: w.httpStatus, text: w.text, frames: w.frames, load: w.loadState, parent: w.parent,
+  return { id: w.id, label, url: w.url, finalUrl: w.finalUrl, httpStatus: w.httpStatus, text: w.text, frames: w.frames, buttons: w.buttons, load: w.loadState, parent: w.parent,
     visible: w.visible, focused: S.focusedId === w.id, minimized: w.minimized, maximized: w.maximized, closable: w.closable,
     bounds: w.bounds, title: w.title, devtoolsBlocked: w.devtoolsBlocked, newWindowHook: w.newWindowHook, events: [...w.events] };
 }
@@ -186,6 +186,10 @@ function storeCookies(list) {
     if (gone) S.cookies.delete(name); else S.cookies.set(name, value);
   }
 }
+function decodeHtml(s) {
+  return s.replace(/&#x([0-9a-f]+);/gi, (m, h) => String.fromCodePoint(parseInt(h, 16))).replace(/&#(\d+);/g, (m, d) => String.fromCodePoint(Number(d)))
+    .replace(/&lt;/g, '<').replace(/&gt;/g, '>').replace(/&quot;/g, '"').replace(/&#39;/g, "'").replace(/&amp;/g, '&');
+}
 function httpGet(url, hops = 0) {
   return new Promise((resolve, reject) => {
     const headers = { 'Accept-Language': 'ja-JP,ja', 'User-Agent': 'electron-host-standin' };
@@ -204,13 +208,14 @@ function httpGet(url, hops = 0) {
           log(`redirect to ${next} not followed (not a loopback http URL)`);
           return resolve({ status: res.statusCode, finalUrl: next });
         }
-        // What a person would see: the page's text and its frames (e.g. the sign-in page).
+        // What a person would see: the page's text, its frames (e.g. the sign-in page) and the buttons
+        // that send on a channel (data-ipc, with data-value as what they send).
         const frames = [...html.matchAll(/<iframe[^>]*\ssrc="([^"]+)"/gi)].map((m) => m[1].replace(/&amp;/g, '&'));
-        const text = html.replace(/<(script|style)[\s\S]*?<\/\1>/gi, ' ').replace(/<[^>]+>/g, ' ')
-          .replace(/&#x([0-9a-f]+);/gi, (m, h) => String.fromCodePoint(parseInt(h, 16))).replace(/&#(\d+);/g, (m, d) => String.fromCodePoint(Number(d)))
-          .replace(/&lt;/g, '<').replace(/&gt;/g, '>').replace(/&quot;/g, '"').replace(/&#39;/g, "'").replace(/&amp;/g, '&')
+        const buttons = [...html.matchAll(/<[^>]*\sdata-ipc="([^"]*)"[^>]*>/gi)]
+          .map((m) => ({ ipc: decodeHtml(m[1]), value: decodeHtml((m[0].match(/\sdata-value="([^"]*)"/i) || [])[1] ?? '') }));
+        const text = decodeHtml(html.replace(/<(script|style)[\s\S]*?<\/\1>/gi, ' ').replace(/<[^>]+>/g, ' '))
           .replace(/\s+/g, ' ').trim().slice(0, 1000);
-        resolve({ status: res.statusCode, finalUrl: url, frames, text });
+        resolve({ status: res.statusCode, finalUrl: url, frames, buttons, text });
       });
     });
     req.on('timeout', () => req.destroy(new Error('timeout')));
@@ -235,7 +240,7 @@ async function loadPage(w, url) {
     for (const end = Date.now() + 15000; port === S.ports.web && Date.now() < end && !(await canConnect(host, port));) await sleep(100);
     try {
       const r = await httpGet(url);
-      w.httpStatus = r.status; w.finalUrl = r.finalUrl; w.frames = r.frames || []; w.text = r.text || '';
+      w.httpStatus = r.status; w.finalUrl = r.finalUrl; w.frames = r.frames || []; w.buttons = r.buttons || []; w.text = r.text || '';
       log(`loaded win=${w.id} ${url} -> HTTP ${r.status}${r.finalUrl !== url ? ` (after redirects: ${r.finalUrl})` : ''}`);
     } catch (e) {
       ok = false;
@@ -437,7 +442,7 @@ function dispatch(name, args) {
 
 // ---------------------------------------------------------------- control surface (§7.5)
 const HELP = `commands:
-  windows                          open windows (id, url, http status, state, bounds, parent, events)
+  windows                          open windows (id, url, http status, text, frames, buttons, state, bounds, parent, events)
   channels                         IPC channels .NET registered, with counts
   ipc <winId> <channel> [payload]  send as the page would (ipcRenderer.send); payload: JSON if it parses, else the text as a string
   sent [n]                         the last n messages .NET sent to windows (default 20)

@@ -66,5 +66,33 @@ namespace Launcher.Tests
                 _standIns.Platform("social-maintenance off");
             }
         }
+
+        [Fact]
+        public void J7_FriendOnlineToast_OpenButton_OpensTheSocialWindowAtItsRoom_WhichShowSocialWindowThenFocuses()
+        {
+            using var alice = _standIns.StartLauncher();
+            using var bob = _standIns.StartLauncher();
+            var homes = new[] { (alice, "alice"), (bob, "bob") }.Select(s => Task.Run(() => s.Item1.SignIn(_standIns, s.Item2, s.Item2 + "-pass"))).ToArray();
+            var home = homes[0].Result;
+            Ipc(alice, home, "get_content_options", "ALPHA0001");
+            alice.WaitSent("update_content_options");
+            Ipc(alice, OpenSocial(alice, home), "act_window_close", "Social");
+            alice.Cmd("wait-gone /Social/ 10000");
+
+            Ipc(bob, homes[1].Result, "change_community_state", "3");
+            Ipc(bob, homes[1].Result, "change_community_state", "1");
+            var toast = alice.WaitWindow("Toast");
+            var open = alice.Window(toast).GetProperty("buttons").EnumerateArray().Single(b => b.GetProperty("ipc").GetString() == "send_social");
+            Ipc(alice, toast, "send_social", open.GetProperty("value").GetString());
+            var social = alice.WaitWindow("Social");
+            Assert.Matches("^http://localhost:\\d+/Social/Index\\?room_id=1$", alice.Window(social).GetProperty("url").GetString());
+            Assert.Equal(200, alice.Window(social).GetProperty("httpStatus").GetInt32());
+
+            Ipc(alice, home, "act_window_min", "Social");
+            Assert.True(LauncherRun.Eventually(() => !alice.Window(social).GetProperty("focused").GetBoolean(), 10));
+            Ipc(alice, home, "show_social_window", "");
+            Assert.True(LauncherRun.Eventually(() => alice.Window(social).GetProperty("focused").GetBoolean(), 10));
+            Assert.Single(alice.Windows(), w => w.label == "Social");
+        }
     }
 }
