@@ -34,8 +34,11 @@ namespace Launcher.Tests
             var seq = Seq(bob);
             Ipc(alice, homes[0].Result, "change_community_state", "3");
             Got(bob, seq, "update_friend_profile", "\"acc_id\":\"acc-alice\"", "\"community_state\":3");
+            Got(bob, seq, "update_active_friend_num", "0");
+            seq = Seq(bob);
             Ipc(alice, homes[0].Result, "change_community_state", "1");
             Got(bob, seq, "update_friend_profile", "\"acc_id\":\"acc-alice\"", "\"community_state\":1");
+            Got(bob, seq, "update_active_friend_num", "1");
 
             seq = Seq(bob);
             var play = "Boss " + Guid.NewGuid().ToString("N").Substring(0, 6);

@@ -45,16 +45,7 @@ namespace Lanrafen.Commons
         {
             using (var ms = new MemoryStream(Encoding.UTF8.GetBytes(jsonStr)))
             {
-                // Passed settings are swapped for a fixed set with simple dictionaries and
-                // millisecond UTC dates; with null, serializer defaults apply.
-                if (settings != null)
-                {
-                    settings = new DataContractJsonSerializerSettings
-                    {
-                        UseSimpleDictionaryFormat = true,
-                        DateTimeFormat = new DateTimeFormat("yyyy-MM-dd'T'HH:mm:ss.fff'Z'")
-                    };
-                }
+                // Passed settings are used as given; with null, serializer defaults apply.
                 var serializer = new DataContractJsonSerializer(typeof(T), settings);
                 return (T)serializer.ReadObject(ms);
             }

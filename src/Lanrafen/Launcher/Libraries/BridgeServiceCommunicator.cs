@@ -48,6 +48,9 @@ namespace Lanrafen.Launcher.Libraries
             _logger = logger;
             _service = service;
             _control = windowControl;
+            // Bound once, before any server starts, so a message sent right after the server is
+            // up is handled.
+            BindMessage(OnBridgeMessage);
         }
 
         public void SetBridgeServiceCompleted(BridgeServiceStartCompleted callback)
@@ -142,9 +145,6 @@ namespace Lanrafen.Launcher.Libraries
             });
 
             _logger.LogInformation("[BridgeServiceCommunicator] end => " + BridgePatcherPipeName);
-            // Called on every successful start, so each restart adds OnBridgeMessage to the
-            // callbacks again.
-            BindMessage(OnBridgeMessage);
             // Fires only after the pipes exist and the default handler is bound.
             bridgeServiceStartCompleted?.Invoke();
         }

@@ -34,8 +34,12 @@ namespace Lanrafen.Launcher.ViewModels
             {
                 language_list.Add(new SelectListItem { Value = ((int)lang).ToString(), Text = lang.ToString() });
             }
-            // Starts as an empty list.
+            // One item per DownloadSpeed value, built the same way (Value is the bytes per second).
             download_speed_list = new List<SelectListItem>();
+            foreach (DownloadSpeed speed in Enum.GetValues(typeof(DownloadSpeed)))
+            {
+                download_speed_list.Add(new SelectListItem { Value = ((int)speed).ToString(), Text = speed.ToString() });
+            }
         }
 
         /// <summary>

@@ -48,6 +48,8 @@ namespace Lanrafen.Launcher.Libraries.Helper
 
             if (_hubConnecters.ContainsKey(type))
             {
+                // The replaced connection is closed, so its socket and callbacks do not stay open.
+                _hubConnecters[type].DisConnect();
                 _hubConnecters[type] = conn;
             }
             else

@@ -309,23 +309,17 @@ namespace Lanrafen.Launcher.Libraries.Helper
     }
     public void SetMargeMessageList(string targetId, ChatType chatType, List<MessageInfo> list, string oldestMessageCreateAt)
     {
-      bool isNewTarget = false;
       // A different target or chat type starts a new list. With the same target, the batch is
       // added to the messages already held.
       if (_targetId != targetId || _chatType != chatType)
       {
-        isNewTarget = true;
         _messageList = new List<MessageInfoDisp>();
       }
 
       foreach (MessageInfo item in list)
       {
-        if (isNewTarget)
-        {
-          // Duplicate message_ids are removed only when the list was just reset for a new target.
-          // In that case the later copy in the batch wins.
-          _messageList.RemoveAll(x => x.info.message_id == item.message_id);
-        }
+        // A message_id already held, or repeated in the batch, is replaced: the later copy wins.
+        _messageList.RemoveAll(x => x.info.message_id == item.message_id);
         _messageList.Add(CreateMessageInfoDisp(item));
       }
 
@@ -1025,11 +1019,12 @@ namespace Lanrafen.Launcher.Libraries.Helper
           _SetEmplayProgressMessageInfo(friend.account);
 
           // For a friend, a favorite or login-state change can move them in the sorted friend
-          // list, so the whole list is sent again. Every other case sends only this account
-          // through update_friend_profile, and only then is has_friend true.
+          // list, so the whole list is sent again, with the online count. Every other case sends
+          // only this account through update_friend_profile, and only then is has_friend true.
           if (friend.friendType == FriendType.Friend && (type == SocialProfileUpdateType.IsFavorite || type == SocialProfileUpdateType.CommunityState))
           {
             _SendUpdateFriendList(FriendType.Friend);
+            _SendUpdateActiveFriend();
           }
           else
           {
@@ -1600,7 +1595,7 @@ namespace Lanrafen.Launcher.Libraries.Helper
                 }
                 else
                 {
-                  SendUpdateGroupInfo(operation.group_info.group_id, result.isPending, false);
+                  SendUpdateGroupInfo(operation.group_info.group_id, false, result.isPending);
                 }
               }
               break;
@@ -1619,7 +1614,7 @@ namespace Lanrafen.Launcher.Libraries.Helper
                 if (result != null)
                 {
                   SetGroupInfo(operation.group_info, result.isPending);
-                  SendUpdateGroupInfo(operation.group_info.group_id, result.isPending, false);
+                  SendUpdateGroupInfo(operation.group_info.group_id, false, result.isPending);
                 }
                 else
                 {

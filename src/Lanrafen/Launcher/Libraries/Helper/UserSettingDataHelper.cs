@@ -148,7 +148,7 @@ namespace Lanrafen.Launcher.Libraries.Helper
             if (writeBridge != null)
             {
                 _logger.LogInformation($"WriteData() -> bridge");
-                writeBridge(_loadFileName, data);
+                writeBridge(loadFileName, data);
             }
             else
             {

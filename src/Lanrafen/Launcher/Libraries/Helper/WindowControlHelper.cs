@@ -132,12 +132,12 @@ namespace Lanrafen.Launcher.Libraries.Helper
         /// <summary>
         /// トースター表示リスト
         /// </summary>
-        static Queue<ToasterModel> _toastList;
+        static ConcurrentQueue<ToasterModel> _toastList;
 
         /// <summary>
         /// サブウインドウが存在するのでトーストを予約する
         /// </summary>
-        static Queue<ToasterModel> _reservedToasterModels;
+        static ConcurrentQueue<ToasterModel> _reservedToasterModels;
 
         /// <summary>
         /// ダイアログ表示中用セマフォ
@@ -200,8 +200,8 @@ namespace Lanrafen.Launcher.Libraries.Helper
         {
             _logger = logger;
             _userSettingDataHelper = userSettingDataHelper;
-            _toastList = new Queue<ToasterModel>();
-            _reservedToasterModels = new Queue<ToasterModel>();
+            _toastList = new ConcurrentQueue<ToasterModel>();
+            _reservedToasterModels = new ConcurrentQueue<ToasterModel>();
             _windowIdList = new List<WindowData>();
         }
 
@@ -1194,9 +1194,9 @@ namespace Lanrafen.Launcher.Libraries.Helper
         public ToasterModel GetNextToastData()
         {
             // Returns null on an empty queue instead of throwing.
-            if (_toastList.Count > 0)
+            if (_toastList.TryDequeue(out var data))
             {
-                return _toastList.Dequeue();
+                return data;
             }
             return null;
         }
@@ -1359,7 +1359,7 @@ namespace Lanrafen.Launcher.Libraries.Helper
                 }
             }
 
-            _ = ShowToast(_toastList.Count <= 0 && _reservedToasterModels.Count > 0 ? _reservedToasterModels.Dequeue() : null);
+            _ = ShowToast(_toastList.Count <= 0 && _reservedToasterModels.TryDequeue(out var reserved) ? reserved : null);
         }
 
         /// <summary>
@@ -1561,11 +1561,14 @@ namespace Lanrafen.Launcher.Libraries.Helper
                     {
                         case "app_quit_dialog_display":
                             // A quit dialog the user has turned off is taken from the queue
-                            // without being shown.
+                            // without being shown and answered with Ok, as if it had been
+                            // confirmed, so its caller stops waiting.
                             if (n.app_quit_dialog_display == false)
                             {
                                 //ダイアログデータを消しておく
                                 GetDialogData();
+                                SetHideAppDialogFlag(false);
+                                model.OnClick(model.Id, DialogButtonSelect.Ok, null);
                                 return null;
                             }
                             break;
@@ -1961,6 +1964,7 @@ namespace Lanrafen.Launcher.Libraries.Helper
             {
                 url = url + "?" + addParam;
             }
+            var isReused = ExistWindow(WindowType.Update);
             var w = await CreateWindow(WindowType.Update, url, new BrowserWindowOptions()
             {
                 TitleBarStyle = TitleBarStyle.hidden,
@@ -1972,6 +1976,11 @@ namespace Lanrafen.Launcher.Libraries.Helper
                 Maximizable = false,
                 Frame = false,
             });
+            // A window that already existed was only navigated; its handlers are already bound.
+            if (isReused)
+            {
+                return w;
+            }
 
             // The root windows close once the update window is ready, so the launcher does not
             // quit in between.
