@@ -311,6 +311,17 @@ namespace Launcher.Tests
             Assert.Contains("Beta Racers terms of use", launcher.Window(terms).GetProperty("text").GetString());
             launcher.Cmd($"ipc {terms} content_agree " + Payload(new { cuid = "BETA0002", terms_id = 201, nextTerms = true }));
             Assert.Contains("privacy notice", launcher.Cmd("wait-window ContentNext 10000").GetProperty("text").GetString());
+            // Under maintenance no auth code comes back: nothing goes to the service and the terms stay open.
+            _standIns.Platform("content-maintenance BETA0002 on");
+            try
+            {
+                launcher.Cmd($"ipc {terms} content_agree " + Payload(new { cuid = "BETA0002", terms_id = 202, nextTerms = false }));
+                Assert.False(LauncherRun.Eventually(() => launcher.Windows().All(w => w.label != "Terms"), 3));
+            }
+            finally
+            {
+                _standIns.Platform("content-maintenance BETA0002 off");
+            }
             launcher.Cmd($"ipc {terms} content_agree " + Payload(new { cuid = "BETA0002", terms_id = 202, nextTerms = false }));
             launcher.Cmd("wait-gone /Terms/ 10000");
 

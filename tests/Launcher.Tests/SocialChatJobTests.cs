@@ -110,6 +110,10 @@ namespace Launcher.Tests
             var group = CreateGroup("Mgr");
             Ipc(Bob, _pair.BobSocial, "pending_group_accept", group);
             Got(Alice, seq, "update_group", group, "acc-bob");
+            // An id that is no member (e.g. one that left) asks nothing and leaves the launcher running.
+            Ipc(Alice, _pair.AliceSocial, "group_member_delete", JsonSerializer.Serialize(new { group_id = group, acc_ids = new[] { "acc-nobody" } }));
+            Ipc(Alice, _pair.AliceSocial, "change_leader", JsonSerializer.Serialize(new { group_id = group, acc_ids = new[] { "acc-nobody" } }));
+            Assert.False(LauncherRun.Eventually(() => Alice.Windows().Any(w => w.label == "Dialog"), 3));
 
             var bobSeq = Seq(Bob);
             Ipc(Alice, _pair.AliceSocial, "change_group_setting", JsonSerializer.Serialize(new { group_id = group, change_type = 2, value = "Renamed " + group }));

@@ -228,6 +228,11 @@ namespace Launcher.Tests
             Assert.Contains("data-ipc=\"message_private_open\" data-value=\"acc-bob\"", bob);
             Assert.Contains("acc-alice", own);
             Assert.DoesNotContain("data-ipc=\"block_acc\"", own);
+
+            // An unknown account has no profile: the (debug) error dialog, then a refusal, not a crash.
+            var unknown = Task.Run(() => new System.Net.Http.HttpClient().GetAsync(root + "/Social/Profile?accId=acc-nobody").Result.StatusCode);
+            Confirm(Alice);
+            Assert.Equal(System.Net.HttpStatusCode.BadRequest, unknown.Result);
         }
 
         [Fact]

@@ -1098,11 +1098,15 @@ namespace Launcher.Controllers
 
             var mainwindow = this._windowControlHelper.GetWindow(WindowType.Main);
             // Data loading waits until the page has finished loading, so the IPC messages sent by
-            // FirstInit have a listener.
-            mainwindow.WebContents.OnDidFinishLoad += async () =>
+            // FirstInit have a listener. The handler runs for this load only; each Index call
+            // binds its own.
+            System.Action onLoad = null;
+            onLoad = async () =>
             {
+                mainwindow.WebContents.OnDidFinishLoad -= onLoad;
                 await this.FirstInit(mainwindow);
             };
+            mainwindow.WebContents.OnDidFinishLoad += onLoad;
 
             return View(model);
         }

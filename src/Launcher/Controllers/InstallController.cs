@@ -73,11 +73,15 @@ namespace Launcher.Controllers
             if (window != null)
             {
                 // The content size is requested only after the page has loaded, so the reply from
-                // the bridge service has a page ready to receive it.
-                window.WebContents.OnDidFinishLoad += async () =>
+                // the bridge service has a page ready to receive it. The handler runs for this load
+                // only.
+                System.Action onLoad = null;
+                onLoad = async () =>
                 {
+                    window.WebContents.OnDidFinishLoad -= onLoad;
                     await BsGetContentSize(cuid);
                 };
+                window.WebContents.OnDidFinishLoad += onLoad;
             }
             return View(indexModel);
         }

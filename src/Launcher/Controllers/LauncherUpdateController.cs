@@ -49,11 +49,15 @@ namespace Launcher.Controllers
             };
 
             var mainWindow = _windowControlHelper.GetWindow(WindowType.Update);
-            mainWindow.WebContents.OnDidFinishLoad += async () =>
+            // The handler runs for this load only; each Index call binds its own.
+            System.Action onLoad = null;
+            onLoad = async () =>
             {
+                mainWindow.WebContents.OnDidFinishLoad -= onLoad;
                 await FirstInit(contents);
                 return;
             };
+            mainWindow.WebContents.OnDidFinishLoad += onLoad;
 
             return View(model);
         }
@@ -197,6 +201,7 @@ namespace Launcher.Controllers
                                                     if (dinfo.AvailableFreeSpace < totalBytes)
                                                     {
                                                         await ShowErrorDialog(_localizer.GetString("e_free_space_error"));
+                                                        throw new IOException("e_free_space_error");
                                                     }
 
                                                     // ファイル書き込み
@@ -216,6 +221,7 @@ namespace Launcher.Controllers
                                                             catch (IOException e)
                                                             {
                                                                 await ShowErrorDialog(_localizer.GetString("e_file_save_error"), e);
+                                                                throw;
                                                             }
                                                             totalBytesRead += bytesRead;
                                                             Electron.IpcMain.Send(mainwindow, "download-progress", totalBytesRead, totalBytes);

@@ -124,6 +124,11 @@ namespace Launcher.Controllers
             {
                 // 他ユーザーのプロフィール
                 var response = await _GetFriendAccountData(accId);
+                // Without the account's data there is no profile to build.
+                if (response == null)
+                {
+                    return BadRequest();
+                }
                 model.account = new BaseAccount
                 {
                     acc_id = response.account.acc_id,
@@ -966,6 +971,10 @@ namespace Launcher.Controllers
                 // Only the first id is looked up for the dialog text, but the delete below sends
                 // the whole list.
                 var member = group.member_list.Where(x => x.account.acc_id == request.acc_ids[0]).FirstOrDefault();
+                if (member == null)
+                {
+                    return;
+                }
                 await _windowControlHelper.ShowDialog(new DialogDisplayInfo
                 {
                     title = _localizer.GetString("c_group_member_delete"),
@@ -1005,6 +1014,10 @@ namespace Launcher.Controllers
                     return;
                 }
                 var member = group.member_list.Where(x => x.account.acc_id == request.acc_ids[0]).FirstOrDefault();
+                if (member == null)
+                {
+                    return;
+                }
                 await _windowControlHelper.ShowDialog(new DialogDisplayInfo
                 {
                     title = _localizer.GetString("c_group_change_leader"),
@@ -1755,8 +1768,6 @@ namespace Launcher.Controllers
                     return;
                 }
                 var errorMsg = GetErrorMsg(e.Message);
-                // ディスパッチ
-                _SendActionResult(actionName, false, null, errorMsg);
                 switch (e.ErrorCode)
                 {
                     // グループ削除済み
@@ -1771,6 +1782,8 @@ namespace Launcher.Controllers
                         errorMsg = _localizer.GetString("e_group_member_delete_error");
                         break;
                 }
+                // ディスパッチ
+                _SendActionResult(actionName, false, null, errorMsg);
 
                 await _ShowSocialErrorDialog(errorMsg);
             }

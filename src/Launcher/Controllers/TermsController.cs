@@ -131,6 +131,11 @@ namespace Launcher.Controllers
 
                     // BridgeServiceにコード返却
                     var target_code = await this.GetLanrafenAuthCode(model.cuid);
+                    // No code means maintenance or an error whose dialog was already shown.
+                    if (string.IsNullOrWhiteSpace(target_code))
+                    {
+                        return;
+                    }
                     var complete_result = await this.BsContentLoginCcompletedRequest(model.cuid, target_code);
                     // On false the error dialog has already been shown by the request helper, and
                     // its close callback closes the sub window.
