@@ -73,6 +73,7 @@ namespace Launcher.Controllers
                 var processList = System.Diagnostics.Process.GetProcesses();
                 foreach (var process in processList)
                 {
+                    using var disposedProcess = process;
                     String modulePath;
                     try
                     {

@@ -170,7 +170,7 @@ namespace Launcher.Controllers
 
                 var filename = updateBaseDir + "\\" + AppDefine.StarterAppName; // 更新ファイル置き場
 
-                HttpClient httpClient = new HttpClient();
+                using HttpClient httpClient = new HttpClient();
                 using (var request = new HttpRequestMessage(HttpMethod.Get, url))
                 {
                     using (var response = await httpClient.SendAsync(request, HttpCompletionOption.ResponseHeadersRead))
