@@ -248,8 +248,7 @@ namespace Lanrafen.Launcher
 			
 			// シグナル操作ヘルパー
 			services.AddSingleton<ISignalControlHelper>(x => {
-				var instance = new SignalControlHelper(x.GetRequiredService<ILogger<SignalControlHelper>>());
-				return instance;
+				return new SignalControlHelper(x.GetRequiredService<ILogger<SignalControlHelper>>());
 				});
 
 			// ソーシャルデータヘルパー
@@ -464,8 +463,7 @@ namespace Lanrafen.Launcher
 				} else {
 					menuItemList = ElectronNET.API.Electron.Tray.MenuItems.ToList<MenuItem>();
 				}
-				List<MenuItem> menuItems = menuItemList;
-				ElectronNET.API.Electron.Tray.Show(System.IO.Path.Combine(this._env.ContentRootPath, "wwwroot/img/icon32.png"), menuItems.ToArray());
+				ElectronNET.API.Electron.Tray.Show(System.IO.Path.Combine(this._env.ContentRootPath, "wwwroot/img/icon32.png"), menuItemList.ToArray());
 				ElectronNET.API.Electron.Tray.SetToolTip(AppDefine.AppName);
 				ElectronNET.API.Electron.Tray.OnClick += (ElectronNET.API.TrayClickEventArgs eventArgs, Rectangle rectangle) => {
 					ActiveApp();

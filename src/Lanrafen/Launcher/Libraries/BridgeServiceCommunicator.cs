@@ -76,8 +76,7 @@ namespace Lanrafen.Launcher.Libraries
 
             do
             {
-                var r = await this.StartTask(env, groupKey);
-                retryFlag = r;
+                retryFlag = await this.StartTask(env, groupKey);
             }
             while (retryFlag);
 
@@ -285,8 +284,8 @@ namespace Lanrafen.Launcher.Libraries
                     this.ContentLogin(request.launcher_action, cuid);
                     break;
                 case LauncherAction.StartContentsLauncher:
-                    var conzioApp = JsonUtility.DeserializeFromJsonString<StartContentsLauncherRequestModel>(request.parameters.First());
-                    this.ContentStartShortCut(conzioApp.cuid);
+                    var startRequest = JsonUtility.DeserializeFromJsonString<StartContentsLauncherRequestModel>(request.parameters.First());
+                    this.ContentStartShortCut(startRequest.cuid);
                     break;
                 case LauncherAction.QuitTray:
                     // Runs in the background so this pipe reply is not held up by the quit delay.
