@@ -449,10 +449,10 @@ namespace Lanrafen.Launcher.Libraries.Helper
                     // maintenance error is reported even though the cache step is dropped.
                     await CommonCheckBsExceptionAsync(bse);
                 }
-                catch (Exception ae)
+                catch (Exception ex)
                 {
-                    _logger.LogError("[Crear Cache Error] " + ae.Message);
-                    _logger.LogError(ae.StackTrace ?? "");
+                    _logger.LogError("[Crear Cache Error] " + ex.Message);
+                    _logger.LogError(ex.StackTrace ?? "");
                 }
             }
             else
@@ -552,12 +552,12 @@ namespace Lanrafen.Launcher.Libraries.Helper
             }
             else if (BsAction.Maintenance == action)
             {
-                var info = JsonUtility.ToObj<MaintenanceInfo?>(message);
+                var info = JsonUtility.ToObj<MaintenanceInfo>(message);
                 MaintenanceMode(info.Title, info.Message);
             }
             else if (BsAction.NotifyUpdateTotalSetting == action)
             {
-                var request = JsonUtility.ToObj<NotifyUpdateTotalSettingModel?>(message);
+                var request = JsonUtility.ToObj<NotifyUpdateTotalSettingModel>(message);
                 if (null != request)
                 {
                     NotifyUpdateTotalSetting(request.cuid);
@@ -610,7 +610,7 @@ namespace Lanrafen.Launcher.Libraries.Helper
                 {
                     _bridgeService.SendLauncherActionSync(new LauncherActionBaseModel() { launcher_action = LauncherAction.Quit });
                 }
-                catch (System.Exception _)
+                catch (System.Exception)
                 {
                 }
                 finally
@@ -649,7 +649,7 @@ namespace Lanrafen.Launcher.Libraries.Helper
             }
             else if (BsAction.UpdateLastAllToastTime == action)
             {
-                var info = JsonUtility.ToObj<UpdateLastAllToastTimeRequestModel?>(message);
+                var info = JsonUtility.ToObj<UpdateLastAllToastTimeRequestModel>(message);
                 if (null != info)
                 {
                     _userSettingDataHelper.SetSetNoticeToastDateTime(info.NoticeToastDateTime);
@@ -1239,15 +1239,13 @@ namespace Lanrafen.Launcher.Libraries.Helper
             try
             {
                 var accId = _userSettingDataHelper.GetAccId();
-                var model = await _protocolRequester.Request<ContentExecuteLogRequestModel, ContentExecuteLogResponseModel>(api_url, new ContentExecuteLogRequestModel()
+                return await _protocolRequester.Request<ContentExecuteLogRequestModel, ContentExecuteLogResponseModel>(api_url, new ContentExecuteLogRequestModel()
                 {
                     acc_id = accId,
                     content_unique_id = cuid,
                     language = language,
                     from_shortcut = from_shortcut
                 });
-
-                return model;
             }
             catch (ApiException api_exp)
             {
