@@ -27,7 +27,7 @@ namespace Lanrafen.Launcher.Libraries.Helper
         /// </summary>
         IEnumerable<BrowserWindow> GetWindows();
         bool ExistWindow(WindowType windowType);
-        BrowserWindow GetWindowByTypeName(string windowTypeIndex);
+        BrowserWindow GetWindowByTypeName(string windowTypeName);
         /// <summary>
         /// Every Create method is async and returns the Electron.NET BrowserWindow it made.
         /// </summary>

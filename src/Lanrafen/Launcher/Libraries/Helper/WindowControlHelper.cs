@@ -127,7 +127,7 @@ namespace Lanrafen.Launcher.Libraries.Helper
         /// <summary>
         /// トースター表示最低時間(ミリ秒)
         /// </summary>
-        readonly int _toasterDisplayMinSec = 10000;
+        readonly int _toasterDisplayMinMilliseconds = 10000;
 
         /// <summary>
         /// トースター表示リスト
@@ -356,7 +356,7 @@ namespace Lanrafen.Launcher.Libraries.Helper
                 }
                 else
                 {
-                    result = windowList.ToList().Find(n => n.Id == windowId);
+                    result = windowList.Find(n => n.Id == windowId);
                 }
 
                 _logger.LogDebug(result != null ?
@@ -634,8 +634,7 @@ namespace Lanrafen.Launcher.Libraries.Helper
                                             if (windowType == WindowType.Social &&
                                                 _isSocailChatMainOpen == true && _isSocailChatMainModify == false)
                                             {
-                                                var w = await window.GetSizeAsync();
-                                                _beforeSocialWindowSize = w;
+                                                _beforeSocialWindowSize = await window.GetSizeAsync();
                                             }
 
                                             await SetCenterOfParentWindow(window);
@@ -873,8 +872,7 @@ namespace Lanrafen.Launcher.Libraries.Helper
                 op.Show = false;
             }
             var url = GetRootUrl(pagename + "/Index");
-            var w = await CreateWindow(wType, url, op);
-            return w;
+            return await CreateWindow(wType, url, op);
         }
 
         /// <summary>
@@ -953,9 +951,7 @@ namespace Lanrafen.Launcher.Libraries.Helper
             // MinWidth and MinHeight are reduced to the primary work area, so a 1366-wide screen
             // gets a minimum width of 1366 instead of 1400.
             await SetMinimumSize(op);
-            var w = await CreateWindow(WindowType.Main, viewPath: loadUrl, options: op);
-
-            return w;
+            return await CreateWindow(WindowType.Main, viewPath: loadUrl, options: op);
         }
 
 
@@ -1015,17 +1011,17 @@ namespace Lanrafen.Launcher.Libraries.Helper
             };
 
             // Requires the Main window to exist; GetWindow returns null otherwise.
-            var mw = await GetWindow(WindowType.Main).GetBoundsAsync();
+            var mainBounds = await GetWindow(WindowType.Main).GetBoundsAsync();
             // The Social window opens 60 pixels right of and below the Main window's top-left
             // corner, e.g. Main at (200,100) gives (260,160).
-            op.X = mw.X + (int)SocialWindowDefaultSize.ShiftPos;
-            op.Y = mw.Y + (int)SocialWindowDefaultSize.ShiftPos;
+            op.X = mainBounds.X + (int)SocialWindowDefaultSize.ShiftPos;
+            op.Y = mainBounds.Y + (int)SocialWindowDefaultSize.ShiftPos;
 
             // A negative X is clamped to the left screen edge; Y is reset to 0 only when it ends
             // up above Main's top edge.
             if (op.X < 0)
                 op.X = 0;
-            if (op.Y < mw.Y)
+            if (op.Y < mainBounds.Y)
                 op.Y = 0;
 
             // Only the remembered height is reused, and the window always starts in its narrow
@@ -1037,9 +1033,7 @@ namespace Lanrafen.Launcher.Libraries.Helper
             // A new Social window always starts with its main area marked closed.
             _isSocailChatMainOpen = false;
 
-            var w = await CreateWindow(WindowType.Social, viewPath: param, op);
-
-            return w;
+            return await CreateWindow(WindowType.Social, viewPath: param, op);
         }
         /// <summary>
         /// シェーブルコーンメイン部分の表示/非表示状態
@@ -1322,7 +1316,7 @@ namespace Lanrafen.Launcher.Libraries.Helper
         {
             // Toast windows stay on top, are transparent, and are placed later, once the work area
             // is known.
-            var toastwindow = await CreateWindow(WindowType.Toast, GetRootUrl("Toast/Index"), new BrowserWindowOptions()
+            return await CreateWindow(WindowType.Toast, GetRootUrl("Toast/Index"), new BrowserWindowOptions()
             {
                 Height = (int)ToasterWindowSize.Height,
                 Width = (int)ToasterWindowSize.Width,
@@ -1334,7 +1328,6 @@ namespace Lanrafen.Launcher.Libraries.Helper
                 Y = 0,
                 AlwaysOnTop = true
             });
-            return toastwindow;
         }
 
         /// <summary>
@@ -1425,7 +1418,7 @@ namespace Lanrafen.Launcher.Libraries.Helper
 
                 // Each toast is shown for at least 10 seconds, during which no other toast can
                 // open.
-                await Task.Delay(_toasterDisplayMinSec);
+                await Task.Delay(_toasterDisplayMinMilliseconds);
 
                 //トースターの終了処理
                 await CloseWindow(WindowType.Toast, windowData.windowId);
@@ -1745,9 +1738,9 @@ namespace Lanrafen.Launcher.Libraries.Helper
                     try
                     {
                         UpdateSettingItem receiveData = JsonUtility.ToObj<UpdateSettingItem>(args);
-                        bool equal = _userSettingDataHelper.SetUserSettingItem(receiveData);
+                        bool changed = _userSettingDataHelper.SetUserSettingItem(receiveData);
                         // The settings file is written only when SetUserSettingItem reports true.
-                        if (equal)
+                        if (changed)
                         {
                             _userSettingDataHelper.WriteData();
                         }
@@ -1806,8 +1799,8 @@ namespace Lanrafen.Launcher.Libraries.Helper
                     try
                     {
                         UpdateSettingItem receiveData = JsonUtility.ToObj<UpdateSettingItem>(args);
-                        bool equal = _userSettingDataHelper.SetUserSettingItem(receiveData);
-                        if (equal)
+                        bool changed = _userSettingDataHelper.SetUserSettingItem(receiveData);
+                        if (changed)
                         {
                             _userSettingDataHelper.WriteData();
                         }
@@ -2071,9 +2064,7 @@ namespace Lanrafen.Launcher.Libraries.Helper
         {
             // Closes Init, Login, Logout, Main and Social; their close handlers may quit the app
             // (Init quits unless paused).
-            var l = _RootWindowTypes.ToList();
-
-            CloseWindow(l);
+            CloseWindow(_RootWindowTypes.ToList());
         }
 
         /// <summary>
