@@ -63,7 +63,7 @@ namespace Lanrafen.Launcher.Libraries.Helper
 
         ChatRegistReadRequestModel GetMessageRegistReadModel();
 
-        void UpdateMessageReadFlag(string targetId, ChatType chatType, string readTime);
+        void UpdateMessageReadFlag(string targetId, ChatType chatType, string messageId);
 
         /// <summary>
         /// systemUnreadNum is the count of unread system messages, kept apart from user chats.

@@ -296,13 +296,13 @@ namespace Lanrafen.Launcher.Libraries.Helper
 
     public void SetMessageList(string targetId, ChatType chatType, List<MessageInfo> list, string oldestMessageCreateAt)
     {
-      List<MessageInfoDisp> margeList = new List<MessageInfoDisp>();
+      List<MessageInfoDisp> messageList = new List<MessageInfoDisp>();
       foreach (MessageInfo info in list)
       {
-        margeList.Add(CreateMessageInfoDisp(info));
+        messageList.Add(CreateMessageInfoDisp(info));
       }
 
-      _messageList = margeList;
+      _messageList = messageList;
       _chatType = chatType;
       _targetId = targetId;
       _oldestMessageCreateAt = oldestMessageCreateAt;
@@ -384,9 +384,9 @@ namespace Lanrafen.Launcher.Libraries.Helper
         return _MessageSortList(_messageList);
       }
       // readTime is compared as a string. Only messages strictly older than it are returned.
-      IEnumerable<MessageInfoDisp> enumerable = _messageList.Where(x => x.info.create_at.CompareTo(readTime) < 0);
+      IEnumerable<MessageInfoDisp> olderMessages = _messageList.Where(x => x.info.create_at.CompareTo(readTime) < 0);
 
-      return _MessageSortList(enumerable);
+      return _MessageSortList(olderMessages);
     }
     private List<MessageInfoDisp> _MessageSortList(List<MessageInfoDisp> list)
     {
@@ -523,11 +523,11 @@ namespace Lanrafen.Launcher.Libraries.Helper
       // The query is lazy. Count is taken before the loop because running the query again after
       // is_read is set would find nothing. Every unread message at or before the given message's
       // create_at is marked read.
-      IEnumerable<MessageInfoDisp> enumerable = _messageList
+      IEnumerable<MessageInfoDisp> unreadMessages = _messageList
                                                 .Where(x => x.info.create_at.CompareTo(message.info.create_at) <= 0 &&
                                                             !x.info.is_read);
-      int count = enumerable.Count();
-      foreach (MessageInfoDisp messageItem in enumerable)
+      int count = unreadMessages.Count();
+      foreach (MessageInfoDisp messageItem in unreadMessages)
       {
         messageItem.info.is_read = true;
       }
@@ -1236,7 +1236,7 @@ namespace Lanrafen.Launcher.Libraries.Helper
     {
       // Only entries of this friend type are cleared. _SetFriendItem matches by acc_id across all
       // types, so an account listed under another type is moved to this one, not duplicated.
-      int removeCount = _friendAccountList.RemoveAll(item => item.friendType == friendType);
+      _friendAccountList.RemoveAll(item => item.friendType == friendType);
       foreach (SimpleAccount item in list)
       {
         _SetEmplayProgressMessageInfo(item);
@@ -1261,10 +1261,10 @@ namespace Lanrafen.Launcher.Libraries.Helper
       // friends has changed.
       if (activeFriendNum == activeUserNum) return;
 
-      BrowserWindow socialWindow = _windowControlHelper.GetWindow(WindowType.Main);
-      if (socialWindow != null)
+      BrowserWindow mainWindow = _windowControlHelper.GetWindow(WindowType.Main);
+      if (mainWindow != null)
       {
-        Electron.IpcMain.Send(socialWindow, "update_active_friend_num", activeUserNum.ToString());
+        Electron.IpcMain.Send(mainWindow, "update_active_friend_num", activeUserNum.ToString());
       }
       // The count is recorded even when there is no main window. That count is then not sent again
       // until it changes.
