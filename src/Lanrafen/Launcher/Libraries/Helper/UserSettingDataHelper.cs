@@ -298,7 +298,7 @@ namespace Lanrafen.Launcher.Libraries.Helper
         public LanguageDefine? GetLanguage(bool returnDefaultValueIfEmpty = false)
         {
             return _userData == null
-                ? (returnDefaultValueIfEmpty ? LauncherDefaultOption.Language : new LanguageDefine?())
+                ? (returnDefaultValueIfEmpty ? LauncherDefaultOption.Language : (LanguageDefine?)null)
                 : _userData.Language;
         }
 
@@ -342,8 +342,7 @@ namespace Lanrafen.Launcher.Libraries.Helper
         {
             try
             {
-                var wk = (LanguageDefine)Enum.ToObject(typeof(LanguageDefine), languageId);
-                SetLanguage(wk);
+                SetLanguage((LanguageDefine)Enum.ToObject(typeof(LanguageDefine), languageId));
             }
             catch (Exception e)
             {
@@ -384,9 +383,7 @@ namespace Lanrafen.Launcher.Libraries.Helper
         public string CreateDeviceId()
         {
             // The "N" format gives 32 hex digits with no hyphens.
-            var id = Guid.NewGuid().ToString("N");
-
-            return id;
+            return Guid.NewGuid().ToString("N");
         }
 
         /// <summary>
@@ -915,11 +912,11 @@ namespace Lanrafen.Launcher.Libraries.Helper
         public void ExchangeShopItem(string itemId)
         {
             // SingleOrDefault throws if the shop list has two items with the same id.
-            var isOwnItem = _shopInfo.items
+            var exchangeItem = _shopInfo.items
                 .SingleOrDefault(n => n.item_id == itemId);
-            if (isOwnItem != null)
+            if (exchangeItem != null)
             {
-                isOwnItem.isOwn = true;
+                exchangeItem.isOwn = true;
             }
         }
 
