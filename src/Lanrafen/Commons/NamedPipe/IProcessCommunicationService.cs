@@ -17,7 +17,7 @@ namespace Lanrafen.Commons.NamedPipe
         /// Runs a pipe server. The handler gets two strings and its return value is sent back as
         /// the reply.
         /// </summary>
-        void StartServer(string pipeName, Func<string, string, string> message);
+        void StartServer(string pipeName, Func<string, string, string> handler);
 
         /// <summary>
         /// Typed variant: T is serialized on the way out and the reply is read back as U.

@@ -33,7 +33,7 @@ namespace Lanrafen.Commons.NamedPipe
         /// <summary>
         /// The pipe listens when this returns.
         /// </summary>
-        public void StartServer(string pipeName, Func<string, string, string> message)
+        public void StartServer(string pipeName, Func<string, string, string> handler)
         {
             var server = NewServer(pipeName);
             Task.Run(async () =>
@@ -43,7 +43,7 @@ namespace Lanrafen.Commons.NamedPipe
                     await server.WaitForConnectionAsync();
                     var connected = server;
                     server = NewServer(pipeName);
-                    _ = Task.Run(() => Answer(connected, pipeName, message));
+                    _ = Task.Run(() => Answer(connected, pipeName, handler));
                 }
             });
         }

@@ -17,8 +17,8 @@ namespace Lanrafen.Launcher.ViewModels
         /// </summary>
         public List<LanguageItem> language_list = new List<LanguageItem>
         {
-            new LanguageItem{ language_id = 0 , name = "Japanese"},
-            new LanguageItem{ language_id = 1 , name = "English"},
+            new LanguageItem{ language_id = (int)LanguageDefine.ja , name = "Japanese"},
+            new LanguageItem{ language_id = (int)LanguageDefine.en , name = "English"},
         };
 
         /// <summary>
