@@ -1236,7 +1236,7 @@ namespace Lanrafen.Launcher.Libraries.Helper
     {
       // Only entries of this friend type are cleared. _SetFriendItem matches by acc_id across all
       // types, so an account listed under another type is moved to this one, not duplicated.
-      _friendAccountList.RemoveAll(item => item.friendType == friendType);
+      int removeCount = _friendAccountList.RemoveAll(item => item.friendType == friendType);
       foreach (SimpleAccount item in list)
       {
         _SetEmplayProgressMessageInfo(item);
