@@ -53,8 +53,8 @@ namespace Launcher.Controllers
                 var response = await this._protocolRequester.Request<GetAccountRequestModel, GetAccountResponseModel>(api_url, new GetAccountRequestModel { acc_id = acc_id });
                 
                 // UIに表示する用の加工済みお友達コード
-                var type4 = StringUtility.SizeSplit(response.account.friend_code, 4);
-                response.account.friend_code = String.Join("-", type4);
+                var friendCodeParts = StringUtility.SizeSplit(response.account.friend_code, 4);
+                response.account.friend_code = String.Join("-", friendCodeParts);
 
                 // Works out the state to display from the disclosure setting, starting from
                 // Online.
@@ -107,8 +107,8 @@ namespace Launcher.Controllers
             }
             catch (ApiException ae)
             {
-                var flag = await this.CommonCheckApiExceptionAsync(ae);
-                if (!flag)
+                var canContinue = await this.CommonCheckApiExceptionAsync(ae);
+                if (!canContinue)
                 {
                     return false;
                 }
@@ -184,8 +184,8 @@ namespace Launcher.Controllers
             }
             catch (ApiException ae)
             {
-                var flag = await this.CommonCheckApiExceptionAsync(ae);
-                if (!flag)
+                var canContinue = await this.CommonCheckApiExceptionAsync(ae);
+                if (!canContinue)
                 {
                      // The shared check already handled the error, so no failure result is sent
                      // and the page gets no reply.
@@ -282,8 +282,8 @@ namespace Launcher.Controllers
             }
             catch (ApiException ae)
             {
-                var flag = await this.CommonCheckApiExceptionAsync(ae);
-                if (!flag)
+                var canContinue = await this.CommonCheckApiExceptionAsync(ae);
+                if (!canContinue)
                 {
                     return false;
                 }

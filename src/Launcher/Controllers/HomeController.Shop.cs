@@ -119,8 +119,8 @@ namespace Launcher.Controllers {
             }
             catch (ApiException ae)
             {
-                var flag = await this.CommonCheckApiExceptionAsync(ae);
-                if (!flag)
+                var canContinue = await this.CommonCheckApiExceptionAsync(ae);
+                if (!canContinue)
                 {
                     return false;
                 }
@@ -162,8 +162,8 @@ namespace Launcher.Controllers {
             }
             catch (ApiException ae)
             {
-                var flag = await this.CommonCheckApiExceptionAsync(ae);
-                if (!flag)
+                var canContinue = await this.CommonCheckApiExceptionAsync(ae);
+                if (!canContinue)
                 {
                     return null;
                 }

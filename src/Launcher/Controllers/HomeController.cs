@@ -40,7 +40,7 @@ namespace Launcher.Controllers
             // Before opening the install window the service is asked whether this game has an
             // interrupted install; if so the user chooses between resuming it and starting a fresh
             // install window.
-            this.OnUiEvent("open_install_window", new Action<object>(async (value) => {
+            this.OnUiEvent("open_install_window", async (value) => {
                 this._logger.LogDebug("[BridgeService] send ContactInterruptRequest start ----------------------------------------");
                 try
                 {
@@ -108,11 +108,11 @@ namespace Launcher.Controllers
                 {
                     this._logger.LogDebug("[BridgeService] send ContactInterruptRequest end ------------------------------------------");
                 }
-            }));
+            });
 
             // Sign-in for a game: terms agreement comes first, then either SSO through an auth
             // code or a login input window, depending on the game's login type.
-            this.OnUiEvent("content_login_instruction", new Action<object>(async (args) => {
+            this.OnUiEvent("content_login_instruction", async (args) => {
                 try
                 {
                     var cuid = (string)args;
@@ -165,11 +165,11 @@ namespace Launcher.Controllers
                 {
                     this.OutputErrorException("show_content_login", e);
                 }
-            }));
+            });
 
             // Browser games have no install; playing one just opens its execute_url in the system
             // browser.
-            this.OnUiEvent("browser_title_play", new Action<object>(async (args) => {
+            this.OnUiEvent("browser_title_play", async (args) => {
                 try
                 {
                     var cuid = (string)args;
@@ -190,40 +190,40 @@ namespace Launcher.Controllers
                 {
                     this.OutputErrorException("browser_title_play", e);
                 }
-            }));
+            });
 
-            this.OnUiEvent("get_content_list", new Action<object>(async (args) => {
+            this.OnUiEvent("get_content_list", async (args) => {
                 await this.GetContentList();
-            }));
+            });
 
-            this.OnUiEvent("get_content_tabs", new Action<object>((args) => {
+            this.OnUiEvent("get_content_tabs", (args) => {
                 this.GetContentTabs((string)args);
-            }));
+            });
 
             // The reply carries the cuid so the page can match the options to the game it asked
             // about.
-            this.OnUiEvent("get_content_options", new Action<object>(async (cuidObj) => {
+            this.OnUiEvent("get_content_options", async (cuidObj) => {
                 var cuid = (string)cuidObj;
                 var result = await this.GetContentOptions(cuid);
                 var param = new ContentOptionResult { cuid = cuid, options = result };
                 var json = JsonUtility.SerializeToString(param);
                 this.SendIpcMainWindow("update_content_options", json);
-            }));
+            });
 
             // Sent repeatedly by the page to poll state; dropped while polling is paused or
             // service access is stopped, so no request reaches the service then.
-            this.OnUiEvent("bs_get_content_state", new Action<object>((args)=> {
+            this.OnUiEvent("bs_get_content_state", (args)=> {
                 if(this._windowControlHelper.IsPolingPause() 
                     || this._appHelper.IsStopBrigeServiceAccess())
                 {
                     return;
                 }
                 this.BsGetContentState((string)args);
-            }));
+            });
             
             // The page shows a waiting state before the request is sent, because the service reply
             // can take a while.
-            this.OnUiEvent("bs_content_update", new Action<object>((args) => {
+            this.OnUiEvent("bs_content_update", (args) => {
                 // 更新開始
                 var msg = new ContentStateResultModel
                 {
@@ -239,11 +239,11 @@ namespace Launcher.Controllers
                 // Not awaited, so the handler returns at once; BsRequest logs or reports its own
                 // errors.
                 this.BsRequest(request);
-            }));
+            });
 
             // Playing a game also makes it the default, so the next Index without a cuid opens on
             // it.
-            this.OnUiEvent("bs_content_play", new Action<object>(async (args) => {
+            this.OnUiEvent("bs_content_play", async (args) => {
                 var cuid = (string)args;
                 this._userSettingDataHelper.SetDefaultContent(cuid);
                 var request = new ContentPlayRequestModel
@@ -252,11 +252,11 @@ namespace Launcher.Controllers
                 };
                 // Not awaited; errors are handled inside BsRequest.
                 this.BsRequest(request);
-            }));
+            });
 
             // Each pause handler shares ContentsChangePause and differs only in the dialog text
             // and the state shown while cancelling.
-            this.OnUiEvent("send_content_change_pause_install", new Action<object>(async (args) => {
+            this.OnUiEvent("send_content_change_pause_install", async (args) => {
                 try
                 {
                     await ContentsChangePause(args, "c_content_change_pause_install", ContentState.Installing);
@@ -265,9 +265,9 @@ namespace Launcher.Controllers
                 {
                     this.OutputErrorException("send_content_change_pause_install", e);
                 }
-            }));
+            });
 
-            this.OnUiEvent("send_content_change_pause_update", new Action<object>(async (args) => {
+            this.OnUiEvent("send_content_change_pause_update", async (args) => {
                 try
                 {
                     await ContentsChangePause(args, "c_content_change_pause_update", ContentState.Updating);
@@ -276,10 +276,10 @@ namespace Launcher.Controllers
                 {
                     this.OutputErrorException("send_content_change_pause_update", e);
                 }
-            }));
+            });
 
             // 準備中
-            this.OnUiEvent("send_content_change_pause_preparing_uninstall", new Action<object>(async (args) => {
+            this.OnUiEvent("send_content_change_pause_preparing_uninstall", async (args) => {
                 try
                 {
                     await ContentsChangePause(args, "c_content_change_pause_preparing_uninstall", ContentState.UnInstalling);
@@ -288,10 +288,10 @@ namespace Launcher.Controllers
                 {
                     this.OutputErrorException("send_content_change_pause_preparing_uninstall", e);
                 }
-            }));
+            });
             
             // アンインストール中
-            this.OnUiEvent("send_content_change_pause_uninstalling", new Action<object>(async (args) => {
+            this.OnUiEvent("send_content_change_pause_uninstalling", async (args) => {
                 // Once uninstalling has begun there is no pause request; the user only gets an
                 // alert and the callback does nothing.
                 try
@@ -311,9 +311,9 @@ namespace Launcher.Controllers
                 {
                     this.OutputErrorException("send_content_change_pause_uninstalling", e);
                 }
-            }));
+            });
             
-            this.OnUiEvent("send_content_change_pause_check", new Action<object>(async (args) => {
+            this.OnUiEvent("send_content_change_pause_check", async (args) => {
                 try
                 {
                     await ContentsChangePause(args, "c_content_change_pause_check", ContentState.Checking);
@@ -322,9 +322,9 @@ namespace Launcher.Controllers
                 {
                     this.OutputErrorException("send_content_change_pause_check", e);
                 }
-            }));
+            });
 
-            this.OnUiEvent("send_content_change_pause_relocate", new Action<object>(async (args) => {
+            this.OnUiEvent("send_content_change_pause_relocate", async (args) => {
                 try
                 {
                     await ContentsChangePause(args, "c_content_change_pause_relocate", ContentState.Relocating);
@@ -333,10 +333,10 @@ namespace Launcher.Controllers
                 {
                     this.OutputErrorException("send_content_change_pause_relocate", e);
                 }
-            }));
+            });
 
             // Shortcut creation goes to the service only after the user confirms by name.
-            this.OnUiEvent("send_create_shortcuts", new Action<object>(async (args) => {
+            this.OnUiEvent("send_create_shortcuts", async (args) => {
                 try
                 {
                     var contentInfo = this._userSettingDataHelper.GetContentInfo((string)args);
@@ -372,9 +372,9 @@ namespace Launcher.Controllers
                 {
                     this.OutputErrorException("send_create_shortcuts", e);
                 }
-            }));
+            });
 
-            this.OnUiEvent("send_content_uninstall", new Action<object>(async (args) => {
+            this.OnUiEvent("send_content_uninstall", async (args) => {
                 try
                 {
                     var contentInfo = this._userSettingDataHelper.GetContentInfo((string)args);
@@ -409,9 +409,9 @@ namespace Launcher.Controllers
                 {
                     this.OutputErrorException("send_content_uninstall", e);
                 }
-            }));
+            });
 
-            this.OnUiEvent("send_content_check", new Action<object>(async (args) => {
+            this.OnUiEvent("send_content_check", async (args) => {
                 try
                 {
                     var contentInfo = this._userSettingDataHelper.GetContentInfo((string)args);
@@ -443,11 +443,11 @@ namespace Launcher.Controllers
                 {
                     this.OutputErrorException("send_content_check", e);
                 }
-            }));
+            });
 
             // Changing a game's install folder uses one dialog with three outcomes: cancel, Change
             // to browse for a folder, OK to apply the chosen one.
-            this.OnUiEvent("content_select_directory", new Action<object>(async (args) => {
+            this.OnUiEvent("content_select_directory", async (args) => {
 
                 try
                 {
@@ -543,9 +543,9 @@ namespace Launcher.Controllers
                 {
                     this.OutputErrorException("content_select_directory", e);
                 }
-            }));
+            });
 
-            this.OnUiEvent("send_support_page", new Action<object>(async (args) => {
+            this.OnUiEvent("send_support_page", async (args) => {
                 try
                 {
                     var contentInfo = this._userSettingDataHelper.GetContentInfo((string)args);
@@ -559,50 +559,49 @@ namespace Launcher.Controllers
                 {
                     this.OutputErrorException("browser_open", e);
                 }
-            }));
+            });
 
             // IPCからBridgeServiceで発生したコンテンツエラー(エラー型はContentsOperationErrorCode)
-            this.OnUiEvent("contents_operetion_error", new Action<object>(async (args) => {
+            this.OnUiEvent("contents_operetion_error", async (args) => {
                 try
                 {
                     // ToObj result is used without a null check; a bad payload ends in the catch
                     // below.
                     var errorData = JsonUtility.ToObj<ContentsOperationErrorRequestModel>((string)args);
                     
-                    string msgKey = null;
+                    string errorMessage = null;
                     switch (errorData.errorCode)
                     {
                         case ContentsOperationErrorCode.PlayNotFound:
-                            // msgKey actually holds the localized message text, not a key.
-                            msgKey = this._localizer.GetString("e_content_operetion_error_PlayNotFound");
+                            errorMessage = this._localizer.GetString("e_content_operetion_error_PlayNotFound");
                             break;
 
                         case ContentsOperationErrorCode.FailedRequest:
-                            msgKey = this._localizer.GetString("e_content_operetion_error_FailedRequest");
+                            errorMessage = this._localizer.GetString("e_content_operetion_error_FailedRequest");
                             break;
 
                         case ContentsOperationErrorCode.FailedPlay:
-                            msgKey = this._localizer.GetString("e_content_operetion_error_FailedPlay");
+                            errorMessage = this._localizer.GetString("e_content_operetion_error_FailedPlay");
                             break;
                     }
 
                     // An unknown code leaves this null, so no dialog is shown.
-                    if(string.IsNullOrWhiteSpace(msgKey)) 
+                    if(string.IsNullOrWhiteSpace(errorMessage)) 
                     {
                         // Errorキーがない場合は終了
                         return;
                     }
                     
-                    await this._ShowContentError(msgKey, false);    
+                    await this._ShowContentError(errorMessage, false);    
                 }
                 catch(Exception e)
                 {
                     this.OutputErrorException("contents_operetion_error", e);
                 }
-            }));
+            });
 
             // キャッシュ削除
-            this.OnUiEvent("download_cache_delete", new Action<object>(async (args) => {
+            this.OnUiEvent("download_cache_delete", async (args) => {
                 // The cache is only deleted after the user confirms.
                 await this._windowControlHelper.ShowDialog(new DialogDisplayInfo
                 {
@@ -621,7 +620,7 @@ namespace Launcher.Controllers
                     var request = new DeleteCacheRequestModel();
                     this.BsRequest(request);
                 });
-            }));
+            });
         }
 
         /// <summary>
@@ -678,8 +677,8 @@ namespace Launcher.Controllers
 
                 // A false result means the shared check already dealt with the error, so no debug
                 // dialog follows.
-                var flag = await CommonCheckBsExceptionAsync(be);
-                if(!flag)
+                var canContinue = await CommonCheckBsExceptionAsync(be);
+                if(!canContinue)
                 {
                     return;
                 }
@@ -697,8 +696,7 @@ namespace Launcher.Controllers
         private async Task<InstallationInfo> GetContentOptions(string targetCuid)
         {
             await this._appHelper.BsGetSettings();
-            var result = this._userSettingDataHelper.GetContentOptionSetting(targetCuid);
-            return result;
+            return this._userSettingDataHelper.GetContentOptionSetting(targetCuid);
         }
 
         // インストールされているコンテンツ一覧を取得
@@ -878,8 +876,8 @@ namespace Launcher.Controllers
             }
             catch(ApiException ae)
             {
-                var flag = await this.CommonCheckApiExceptionAsync(ae);
-                if(flag)
+                var canContinue = await this.CommonCheckApiExceptionAsync(ae);
+                if(canContinue)
                 {
                     // Errors belong to a sign-in, so the dialog is parented to the login input
                     // window.
@@ -924,8 +922,8 @@ namespace Launcher.Controllers
             catch(ApiException ae)
             {
                 // APIからのエラーメッセージチェック
-                var flag = await this.CommonCheckApiExceptionAsync(ae);
-                if(flag)
+                var canContinue = await this.CommonCheckApiExceptionAsync(ae);
+                if(canContinue)
                 {
                     this._logger.LogError("[API(" + api_url + ") Error] ErrorCode:" + ae.Message);
                 }
@@ -964,8 +962,8 @@ namespace Launcher.Controllers
             }
             catch(BsException be)
             {
-                var flag = await this.CommonCheckBsExceptionAsync(be);
-                if(flag)
+                var canContinue = await this.CommonCheckBsExceptionAsync(be);
+                if(canContinue)
                 {
                     await this._ShowContentError(this._localizer.GetString("e_error_code_LoginFailed"), true);
                 }
@@ -1551,8 +1549,8 @@ namespace Launcher.Controllers
             }
             catch (ApiException ae)
             {
-                var flag = await this.CommonCheckApiExceptionAsync(ae);
-                if (!flag)
+                var canContinue = await this.CommonCheckApiExceptionAsync(ae);
+                if (!canContinue)
                 {
                     return null;
                 }
@@ -1592,8 +1590,8 @@ namespace Launcher.Controllers
             }
             catch (ApiException ae)
             {
-                var flag = await this.CommonCheckApiExceptionAsync(ae);
-                if (!flag)
+                var canContinue = await this.CommonCheckApiExceptionAsync(ae);
+                if (!canContinue)
                 {
                     return false;
                 }
@@ -1627,8 +1625,8 @@ namespace Launcher.Controllers
             }
             catch (ApiException ae)
             {
-                var flag = await this.CommonCheckApiExceptionAsync(ae);
-                if (!flag)
+                var canContinue = await this.CommonCheckApiExceptionAsync(ae);
+                if (!canContinue)
                 {
                     return false;
                 }
@@ -1665,8 +1663,8 @@ namespace Launcher.Controllers
             }
             catch (ApiException ae)
             {
-                var flag = await this.CommonCheckApiExceptionAsync(ae);
-                if (!flag)
+                var canContinue = await this.CommonCheckApiExceptionAsync(ae);
+                if (!canContinue)
                 {
                     return false;
                 }
