@@ -357,9 +357,9 @@ namespace Launcher.Controllers
                 catch (ApiException e)
                 {
                     // 検査回避
-                    var flag = await CommonCheckApiExceptionAsync(e);
+                    var canContinue = await CommonCheckApiExceptionAsync(e);
                     // 共通エラーの場合は、ここで処理を終了し、メッセージを出さない
-                    if (!flag)
+                    if (!canContinue)
                     {
                         return;
                     }
@@ -485,9 +485,9 @@ namespace Launcher.Controllers
             catch (ApiException e)
             {
                 // 検査回避
-                var flag = await CommonCheckApiExceptionAsync(e);
+                var canContinue = await CommonCheckApiExceptionAsync(e);
                 // 共通エラーの場合は、ここで処理を終了し、メッセージを出さない
-                if (!flag)
+                if (!canContinue)
                 {
                     return false;
                 }
@@ -530,9 +530,9 @@ namespace Launcher.Controllers
             catch (ApiException e)
             {
                 // 検査回避
-                var flag = await CommonCheckApiExceptionAsync(e);
+                var canContinue = await CommonCheckApiExceptionAsync(e);
                 // 共通エラーの場合は、ここで処理を終了し、メッセージを出さない
-                if (!flag)
+                if (!canContinue)
                 {
                     return false;
                 }
@@ -575,9 +575,9 @@ namespace Launcher.Controllers
             catch (ApiException e)
             {
                 // 検査回避
-                var flag = await CommonCheckApiExceptionAsync(e);
+                var canContinue = await CommonCheckApiExceptionAsync(e);
                 // 共通エラーの場合は、ここで処理を終了し、メッセージを出さない
-                if (!flag)
+                if (!canContinue)
                 {
                     return false;
                 }
@@ -644,9 +644,9 @@ namespace Launcher.Controllers
             catch (ApiException e)
             {
                 // 検査回避
-                var flag = await CommonCheckApiExceptionAsync(e);
+                var canContinue = await CommonCheckApiExceptionAsync(e);
                 // 共通エラーの場合は、ここで処理を終了し、メッセージを出さない
-                if (!flag)
+                if (!canContinue)
                 {
                     return null;
                 }
@@ -683,9 +683,9 @@ namespace Launcher.Controllers
             catch (ApiException e)
             {
                 // 検査回避
-                var flag = await CommonCheckApiExceptionAsync(e);
+                var canContinue = await CommonCheckApiExceptionAsync(e);
                 // 共通エラーの場合は、ここで処理を終了し、メッセージを出さない
-                if (!flag)
+                if (!canContinue)
                 {
                     return;
                 }
@@ -739,9 +739,9 @@ namespace Launcher.Controllers
             catch (ApiException e)
             {
                 // 検査回避
-                var flag = await CommonCheckApiExceptionAsync(e);
+                var canContinue = await CommonCheckApiExceptionAsync(e);
                 // 共通エラーの場合は、ここで処理を終了し、メッセージを出さない
-                if (!flag)
+                if (!canContinue)
                 {
                     return;
                 }
@@ -1216,15 +1216,15 @@ namespace Launcher.Controllers
             catch (ApiException e)
             {
                 // 検査回避
-                var flag = await CommonCheckApiExceptionAsync(e);
+                var canContinue = await CommonCheckApiExceptionAsync(e);
                 // 共通エラーの場合は、ここで処理を終了し、メッセージを出さない
-                if (!flag)
+                if (!canContinue)
                 {
                     return false;
                 }
                 // Error text is looked up by the prefix plus the exception message. The exception
                 // message is expected to be a key suffix.
-                var cd = _localizer.GetString(_default_error_prefix + e.Message);
+                var errorMsg = _localizer.GetString(_default_error_prefix + e.Message);
 
                 // A missing group is removed locally and reported with the normal social dialog.
                 // Other errors use the debug dialog.
@@ -1234,7 +1234,7 @@ namespace Launcher.Controllers
                     // withdraw-related cases pass true instead.
                     _socialDataHelper.GroupDelete(groupId, false);
 
-                    await _ShowSocialErrorDialog(cd);
+                    await _ShowSocialErrorDialog(errorMsg);
                 }
                 else
                 {
@@ -1272,9 +1272,9 @@ namespace Launcher.Controllers
             catch (ApiException e)
             {
                 // 検査回避
-                var flag = await CommonCheckApiExceptionAsync(e);
+                var canContinue = await CommonCheckApiExceptionAsync(e);
                 // 共通エラーの場合は、ここで処理を終了し、メッセージを出さない
-                if (!flag)
+                if (!canContinue)
                 {
                     return false;
                 }
@@ -1361,9 +1361,9 @@ namespace Launcher.Controllers
             catch (ApiException e)
             {
                 // 検査回避
-                var flag = await CommonCheckApiExceptionAsync(e);
+                var canContinue = await CommonCheckApiExceptionAsync(e);
                 // 共通エラーの場合は、ここで処理を終了し、メッセージを出さない
-                if (!flag)
+                if (!canContinue)
                 {
                     return;
                 }
@@ -1426,9 +1426,9 @@ namespace Launcher.Controllers
             catch (ApiException e)
             {
                 // 検査回避
-                var flag = await CommonCheckApiExceptionAsync(e);
+                var canContinue = await CommonCheckApiExceptionAsync(e);
                 // 共通エラーの場合は、ここで処理を終了し、メッセージを出さない
-                if (!flag)
+                if (!canContinue)
                 {
                     return;
                 }
@@ -1501,9 +1501,9 @@ namespace Launcher.Controllers
             catch (ApiException e)
             {
                 // 検査回避
-                var flag = await CommonCheckApiExceptionAsync(e);
+                var canContinue = await CommonCheckApiExceptionAsync(e);
                 // 共通エラーの場合は、ここで処理を終了し、メッセージを出さない
-                if (!flag)
+                if (!canContinue)
                 {
                     return;
                 }
@@ -1586,9 +1586,9 @@ namespace Launcher.Controllers
             catch (ApiException e)
             {
                 // 検査回避
-                var flag = await CommonCheckApiExceptionAsync(e);
+                var canContinue = await CommonCheckApiExceptionAsync(e);
                 // 共通エラーの場合は、ここで処理を終了し、メッセージを出さない
-                if (!flag)
+                if (!canContinue)
                 {
                     return;
                 }
@@ -1652,9 +1652,9 @@ namespace Launcher.Controllers
             catch (ApiException e)
             {
                 // 検査回避
-                var flag = await CommonCheckApiExceptionAsync(e);
+                var canContinue = await CommonCheckApiExceptionAsync(e);
                 // 共通エラーの場合は、ここで処理を終了し、メッセージを出さない
-                if (!flag)
+                if (!canContinue)
                 {
                     return;
                 }
@@ -1761,9 +1761,9 @@ namespace Launcher.Controllers
             catch (ApiException e)
             {
                 // 検査回避
-                var flag = await CommonCheckApiExceptionAsync(e);
+                var canContinue = await CommonCheckApiExceptionAsync(e);
                 // 共通エラーの場合は、ここで処理を終了し、メッセージを出さない
-                if (!flag)
+                if (!canContinue)
                 {
                     return;
                 }
@@ -1850,9 +1850,9 @@ namespace Launcher.Controllers
             catch (ApiException e)
             {
                 // 検査回避
-                var flag = await CommonCheckApiExceptionAsync(e);
+                var canContinue = await CommonCheckApiExceptionAsync(e);
                 // 共通エラーの場合は、ここで処理を終了し、メッセージを出さない
-                if (!flag)
+                if (!canContinue)
                 {
                     return;
                 }
@@ -1933,9 +1933,9 @@ namespace Launcher.Controllers
             catch (ApiException e)
             {
                 // 検査回避
-                var flag = await CommonCheckApiExceptionAsync(e);
+                var canContinue = await CommonCheckApiExceptionAsync(e);
                 // 共通エラーの場合は、ここで処理を終了し、メッセージを出さない
-                if (!flag)
+                if (!canContinue)
                 {
                     return;
                 }
@@ -2006,9 +2006,9 @@ namespace Launcher.Controllers
             catch (ApiException e)
             {
                 // 検査回避
-                var flag = await CommonCheckApiExceptionAsync(e);
+                var canContinue = await CommonCheckApiExceptionAsync(e);
                 // 共通エラーの場合は、ここで処理を終了し、メッセージを出さない
-                if (!flag)
+                if (!canContinue)
                 {
                     return null;
                 }
@@ -2252,8 +2252,7 @@ namespace Launcher.Controllers
             {
                 // This makes a fresh server request instead of a cache lookup, because the target
                 // is not yet in any friend list.
-                var ret = await _GetFriendAccountData((string)args);
-                var result = ret;
+                var result = await _GetFriendAccountData((string)args);
                 if (result == null)
                 {
                     return;
@@ -2289,8 +2288,7 @@ namespace Launcher.Controllers
                 if (account == null)
                 {
                     // データを専用リストからではなく、共通リストから取ってくる
-                    var ret = await _GetFriendAccountData((string)args);
-                    var result = ret;
+                    var result = await _GetFriendAccountData((string)args);
                     if (result == null)
                     {
                         return;
@@ -2376,8 +2374,7 @@ namespace Launcher.Controllers
             {
                 // Blocking fetches the account from the server, so any account can be blocked,
                 // whatever its relation.
-                var ret = await _GetFriendAccountData((string)args);
-                var info = ret;
+                var info = await _GetFriendAccountData((string)args);
                 if (info == null)
                 {
                     return;
@@ -2677,9 +2674,9 @@ namespace Launcher.Controllers
             catch (ApiException e)
             {
                 // 検査回避
-                var flag = await CommonCheckApiExceptionAsync(e);
+                var canContinue = await CommonCheckApiExceptionAsync(e);
                 // 共通エラーの場合は、ここで処理を終了し、メッセージを出さない
-                if (!flag)
+                if (!canContinue)
                 {
                     return null;
                 }
@@ -2717,9 +2714,9 @@ namespace Launcher.Controllers
             catch (ApiException e)
             {
                 // 検査回避
-                var flag = await CommonCheckApiExceptionAsync(e);
+                var canContinue = await CommonCheckApiExceptionAsync(e);
                 // 共通エラーの場合は、ここで処理を終了し、メッセージを出さない
-                if (!flag)
+                if (!canContinue)
                 {
                     return null;
                 }
@@ -2758,9 +2755,9 @@ namespace Launcher.Controllers
             catch (ApiException e)
             {
                 // 検査回避
-                var flag = await CommonCheckApiExceptionAsync(e);
+                var canContinue = await CommonCheckApiExceptionAsync(e);
                 // 共通エラーの場合は、ここで処理を終了し、メッセージを出さない
-                if (!flag)
+                if (!canContinue)
                 {
                     return null;
                 }
@@ -2836,9 +2833,9 @@ namespace Launcher.Controllers
             catch (ApiException e)
             {
                 // 検査回避
-                var flag = await CommonCheckApiExceptionAsync(e);
+                var canContinue = await CommonCheckApiExceptionAsync(e);
                 // 共通エラーの場合は、ここで処理を終了し、メッセージを出さない
-                if (!flag)
+                if (!canContinue)
                 {
                     return null;
                 }
@@ -2872,8 +2869,8 @@ namespace Launcher.Controllers
                     friend_type = type,
                     acc_id_list = acc_list
                 };
-                var _filter_result_message = JsonUtility.ToJson(model);
-                _SendSocialWindow("filter_friend_list", _filter_result_message);
+                var filterResultMessage = JsonUtility.ToJson(model);
+                _SendSocialWindow("filter_friend_list", filterResultMessage);
             }
         }
 
@@ -2892,8 +2889,8 @@ namespace Launcher.Controllers
 
                 // The friend code is split into 4-character pieces joined by dashes. For example,
                 // "ABCD1234EFGH" becomes "ABCD-1234-EFGH".
-                var sp = StringUtility.SizeSplit(response.account.friend_code, 4);
-                response.account.friend_code = string.Join("-", sp);
+                var friendCodeParts = StringUtility.SizeSplit(response.account.friend_code, 4);
+                response.account.friend_code = string.Join("-", friendCodeParts);
 
                 // All the cached values below come from one response. If the request fails, none
                 // of them change.
@@ -2909,9 +2906,9 @@ namespace Launcher.Controllers
             catch (ApiException e)
             {
                 // 検査回避
-                var flag = await CommonCheckApiExceptionAsync(e);
+                var canContinue = await CommonCheckApiExceptionAsync(e);
                 // 共通エラーの場合は、ここで処理を終了し、メッセージを出さない
-                if (!flag)
+                if (!canContinue)
                 {
                     return;
                 }
@@ -2944,17 +2941,17 @@ namespace Launcher.Controllers
                 var response = await _protocolRequester.Request<GetFriendAccountRequestModel, GetFriendAccountResponseModel>(api_url,
                     new GetFriendAccountRequestModel { acc_id = acc_id, friend_code = friendCode });
 
-                var sp = StringUtility.SizeSplit(response.account.friend_code, 4);
-                response.account.friend_code = string.Join("-", sp);
+                var friendCodeParts = StringUtility.SizeSplit(response.account.friend_code, 4);
+                response.account.friend_code = string.Join("-", friendCodeParts);
 
                 return response.account;
             }
             catch (ApiException e)
             {
                 // 検査回避
-                var flag = await CommonCheckApiExceptionAsync(e);
+                var canContinue = await CommonCheckApiExceptionAsync(e);
                 // 共通エラーの場合は、ここで処理を終了し、メッセージを出さない
-                if (!flag)
+                if (!canContinue)
                 {
                     return null;
                 }
@@ -2994,17 +2991,17 @@ namespace Launcher.Controllers
 
                 // The formatting is the same as for the user's own code, so every code is
                 // displayed as dash-separated groups.
-                var sp = StringUtility.SizeSplit(response.account.friend_code, 4);
-                response.account.friend_code = string.Join("-", sp);
+                var friendCodeParts = StringUtility.SizeSplit(response.account.friend_code, 4);
+                response.account.friend_code = string.Join("-", friendCodeParts);
 
                 return response;
             }
             catch (ApiException e)
             {
                 // 検査回避
-                var flag = await CommonCheckApiExceptionAsync(e);
+                var canContinue = await CommonCheckApiExceptionAsync(e);
                 // 共通エラーの場合は、ここで処理を終了し、メッセージを出さない
-                if (!flag)
+                if (!canContinue)
                 {
                     return null;
                 }
@@ -3040,8 +3037,7 @@ namespace Launcher.Controllers
                 // ディスパッチ
                 _SendActionResult(actionName, true, response.bandana_system_message);
                 // シグナル送信
-                var operationType = SignalFriendOperationType.FriRelease;
-                _SendSignalFriendAction(friendAccId, operationType);
+                _SendSignalFriendAction(friendAccId, SignalFriendOperationType.FriRelease);
 
                 // ディスパッチ
                 _socialDataHelper.FriendDelete(friendAccId);
@@ -3050,9 +3046,9 @@ namespace Launcher.Controllers
             catch (ApiException e)
             {
                 // 検査回避
-                var flag = await CommonCheckApiExceptionAsync(e);
+                var canContinue = await CommonCheckApiExceptionAsync(e);
                 // 共通エラーの場合は、ここで処理を終了し、メッセージを出さない
-                if (!flag)
+                if (!canContinue)
                 {
                     return;
                 }
@@ -3109,9 +3105,9 @@ namespace Launcher.Controllers
             catch (ApiException e)
             {
                 // 検査回避
-                var flag = await CommonCheckApiExceptionAsync(e);
+                var canContinue = await CommonCheckApiExceptionAsync(e);
                 // 共通エラーの場合は、ここで処理を終了し、メッセージを出さない
-                if (!flag)
+                if (!canContinue)
                 {
                     return;
                 }
@@ -3194,9 +3190,9 @@ namespace Launcher.Controllers
             catch (ApiException e)
             {
                 // 検査回避
-                var flag = await CommonCheckApiExceptionAsync(e);
+                var canContinue = await CommonCheckApiExceptionAsync(e);
                 // 共通エラーの場合は、ここで処理を終了し、メッセージを出さない
-                if (!flag)
+                if (!canContinue)
                 {
                     return;
                 }
@@ -3279,9 +3275,9 @@ namespace Launcher.Controllers
             catch (ApiException e)
             {
                 // 検査回避
-                var flag = await CommonCheckApiExceptionAsync(e);
+                var canContinue = await CommonCheckApiExceptionAsync(e);
                 // 共通エラーの場合は、ここで処理を終了し、メッセージを出さない
-                if (!flag)
+                if (!canContinue)
                 {
                     return;
                 }
@@ -3320,9 +3316,9 @@ namespace Launcher.Controllers
             catch (ApiException e)
             {
                 // 検査回避
-                var flag = await CommonCheckApiExceptionAsync(e);
+                var canContinue = await CommonCheckApiExceptionAsync(e);
                 // 共通エラーの場合は、ここで処理を終了し、メッセージを出さない
-                if (!flag)
+                if (!canContinue)
                 {
                     return;
                 }
