@@ -115,14 +115,13 @@ namespace Launcher.Controllers
                 var req_model = new GetAchievementRequestModel()
                 {
                     acc_id = _userSettingDataHelper.GetAccId(),
-                    language_type = ((IUserSettingFileHelper)_userSettingDataHelper).GetLanguage(true).Value,
+                    language_type = _userSettingDataHelper.GetLanguage(true).Value,
                 };
 
-                var res_model = await _protocolRequester.Request<GetAchievementRequestModel, GetAchievementResponseModel>(
+                return await _protocolRequester.Request<GetAchievementRequestModel, GetAchievementResponseModel>(
                     api_url,
                     req_model
                 );
-                return res_model;
             }
             catch (ApiException ae)
             {
@@ -165,14 +164,13 @@ namespace Launcher.Controllers
                 {
                     acc_id = _userSettingDataHelper.GetAccId(),
                     content_unique_id = content_unique_id,
-                    language_type = ((IUserSettingFileHelper)_userSettingDataHelper).GetLanguage(true).Value,
+                    language_type = _userSettingDataHelper.GetLanguage(true).Value,
                 };
 
-                var res_model = await _protocolRequester.Request<GetContentAchievementRequestModel, GetContentAchievementResponseModel>(
+                return await _protocolRequester.Request<GetContentAchievementRequestModel, GetContentAchievementResponseModel>(
                     api_url,
                     req_model
                 );
-                return res_model;
             }
             catch (ApiException ae)
             {

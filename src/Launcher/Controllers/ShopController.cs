@@ -158,13 +158,13 @@ namespace Launcher.Controllers
                             var window = _windowControlHelper.GetWindow(WindowType.Sub);
                             // Holds the value UseShopItem returns; only the "use" reply sends it
                             // back to the page.
-                            string parts;
+                            string oldItemId;
 
                             // 使用中の場合は解除する,未使用の場合は使用する
                             if (select_item.isUse)
                             {
                                 // ボタンロック解除
-                                parts = _userSettingDataHelper.UseShopItem(select_item.item_id, false);
+                                oldItemId = _userSettingDataHelper.UseShopItem(select_item.item_id, false);
                                 // The unuse reply carries only the item id.
                                 Electron.IpcMain.Send(window, "show_unuse_dialog_reply", item_id);
 
@@ -172,8 +172,8 @@ namespace Launcher.Controllers
                             else
                             {
                                 // ボタンロック解除
-                                parts = _userSettingDataHelper.UseShopItem(select_item.item_id, true);
-                                Electron.IpcMain.Send(window, "show_use_dialog_reply", item_id, parts);
+                                oldItemId = _userSettingDataHelper.UseShopItem(select_item.item_id, true);
+                                Electron.IpcMain.Send(window, "show_use_dialog_reply", item_id, oldItemId);
                             }
 
                         }, true);
@@ -232,19 +232,19 @@ namespace Launcher.Controllers
                         // Already-owned items switch between in use and not in use, just as the
                         // dialog path does.
                         var window = _windowControlHelper.GetWindow(WindowType.Sub);
-                        string parts;
+                        string oldItemId;
 
                         // 使用中の場合は解除する,未使用の場合は使用する
                         if (select_item.isUse)
                         {
-                            parts = _userSettingDataHelper.UseShopItem(select_item.item_id, false);
+                            oldItemId = _userSettingDataHelper.UseShopItem(select_item.item_id, false);
                             Electron.IpcMain.Send(window, "show_unuse_dialog_reply", item_id);
 
                         }
                         else
                         {
-                            parts = _userSettingDataHelper.UseShopItem(select_item.item_id, true);
-                            Electron.IpcMain.Send(window, "show_use_dialog_reply", item_id, parts);
+                            oldItemId = _userSettingDataHelper.UseShopItem(select_item.item_id, true);
+                            Electron.IpcMain.Send(window, "show_use_dialog_reply", item_id, oldItemId);
                         }
 
                     }
@@ -291,10 +291,8 @@ namespace Launcher.Controllers
 
                 var accId = _userSettingDataHelper.GetAccId();
 
-                // The cast assumes the settings helper also implements IUserSettingFileHelper; if
-                // it does not, an InvalidCastException reaches the generic catch.
                 var ret = await _protocolRequester.Request<GetShopItemsRequestModel, GetShopItemsResponseModel>(api_url,
-                        new GetShopItemsRequestModel() { acc_id = accId, language_type = ((IUserSettingFileHelper)_userSettingDataHelper).GetLanguage(true).Value },
+                        new GetShopItemsRequestModel() { acc_id = accId, language_type = _userSettingDataHelper.GetLanguage(true).Value },
                         null);
 
                 _userSettingDataHelper.SetShopInfo(ret.shopInfo);

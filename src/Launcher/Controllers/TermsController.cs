@@ -171,8 +171,8 @@ namespace Launcher.Controllers
             {
                 // A second lookup after the current term tells the page whether agreeing should
                 // load another term or finish the login.
-                var n3 = _userSettingDataHelper.GetNextContentTermsAgree(cuid, nextTerm.terms_id);
-                nextTerms = n3 != null;
+                var followingTerm = _userSettingDataHelper.GetNextContentTermsAgree(cuid, nextTerm.terms_id);
+                nextTerms = followingTerm != null;
             }
 
             var model = new TermsContentModel();
@@ -215,8 +215,7 @@ namespace Launcher.Controllers
                     }
                     else
                     {
-                        var newwindow = await _windowControlHelper.CreateSocialWindow("");
-                        window = newwindow;
+                        window = await _windowControlHelper.CreateSocialWindow("");
                         // コミュニティ情報を一覧画面に更新要求
                         if (window != null)
                         {
@@ -261,8 +260,8 @@ namespace Launcher.Controllers
             catch (ApiException ae)
             {
                 // エラー処理
-                var skip_error_dialog = await CommonCheckApiExceptionAsync(ae);
-                if (skip_error_dialog)
+                var canContinue = await CommonCheckApiExceptionAsync(ae);
+                if (canContinue)
                 {
                     _logger.LogError($"[API({api_url}) Error] ErrorCode:{ae.Message}");
                 }
@@ -308,10 +307,10 @@ namespace Launcher.Controllers
             catch (ApiException ae)
             {
                 // エラー処理
-                var skip_error_dialog = await CommonCheckApiExceptionAsync(ae);
+                var canContinue = await CommonCheckApiExceptionAsync(ae);
                 // When the common handler has already dealt with the error, no terms-specific
                 // dialog is added.
-                if (!skip_error_dialog)
+                if (!canContinue)
                 {
                     return null;
                 }
@@ -352,8 +351,8 @@ namespace Launcher.Controllers
             catch (ApiException ae)
             {
                 // エラー処理
-                var skip_error_dialog = await CommonCheckApiExceptionAsync(ae);
-                if (!skip_error_dialog)
+                var canContinue = await CommonCheckApiExceptionAsync(ae);
+                if (!canContinue)
                 {
                     return null;
                 }
@@ -399,8 +398,8 @@ namespace Launcher.Controllers
             catch (ApiException ae)
             {
                 // エラー処理
-                var skip_error_dialog = await CommonCheckApiExceptionAsync(ae);
-                if (skip_error_dialog)
+                var canContinue = await CommonCheckApiExceptionAsync(ae);
+                if (canContinue)
                 {
                     _logger.LogError($"[API({api_url}) Error] ErrorCode:{ae.Message}");
                 }
@@ -437,8 +436,8 @@ namespace Launcher.Controllers
             catch (ApiException ae)
             {
                 // エラー処理
-                var skip_error_dialog = await CommonCheckApiExceptionAsync(ae);
-                if (skip_error_dialog)
+                var canContinue = await CommonCheckApiExceptionAsync(ae);
+                if (canContinue)
                 {
                     _logger.LogError($"[API({api_url}) Error] ErrorCode:{ae.Message}");
                 }
@@ -474,8 +473,8 @@ namespace Launcher.Controllers
             }
             catch (BsException bse)
             {
-                var skip_error_dialog = await CommonCheckBsExceptionAsync(bse);
-                if (!skip_error_dialog)
+                var canContinue = await CommonCheckBsExceptionAsync(bse);
+                if (!canContinue)
                 {
                     return false;
                 }
