@@ -64,7 +64,6 @@ namespace Launcher.Controllers
         /// <returns>true:起動中、false:起動していない</returns>
         private bool IsServiceProcessStarting()
         {
-            bool ret = false;
             try
             {
                 string name = "GarneNexService.exe";
@@ -100,7 +99,7 @@ namespace Launcher.Controllers
             catch (Exception e)
             {
                 _logger.LogError(e, "[IsServiceProcessStarting Error]");
-                return ret;
+                return false;
             }
         }
     }

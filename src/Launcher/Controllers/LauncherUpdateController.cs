@@ -48,16 +48,16 @@ namespace Launcher.Controllers
                 window = WindowType.Update
             };
 
-            var mainWindow = _windowControlHelper.GetWindow(WindowType.Update);
+            var updateWindow = _windowControlHelper.GetWindow(WindowType.Update);
             // The handler runs for this load only; each Index call binds its own.
             System.Action onLoad = null;
             onLoad = async () =>
             {
-                mainWindow.WebContents.OnDidFinishLoad -= onLoad;
+                updateWindow.WebContents.OnDidFinishLoad -= onLoad;
                 await FirstInit(contents);
                 return;
             };
-            mainWindow.WebContents.OnDidFinishLoad += onLoad;
+            updateWindow.WebContents.OnDidFinishLoad += onLoad;
 
             return View(model);
         }
@@ -81,11 +81,11 @@ namespace Launcher.Controllers
             if (!string.IsNullOrEmpty(update_url))
             {
                 // 更新ファイルDL
-                var zipfile = await UpdateDownloadAsync(update_url, cancelToken.Token);
-                if (!string.IsNullOrEmpty(zipfile))
+                var updateFile = await UpdateDownloadAsync(update_url, cancelToken.Token);
+                if (!string.IsNullOrEmpty(updateFile))
                 {
                     isUpdate = true;
-                    _logger.LogDebug("[API] Download Complete : " + zipfile + "  ----------------------------------------");
+                    _logger.LogDebug("[API] Download Complete : " + updateFile + "  ----------------------------------------");
                 }
                 else
                 {
@@ -129,8 +129,8 @@ namespace Launcher.Controllers
             try
             {
                 _logger.LogDebug("[API] " + api_url + " start ----------------------------------------");
-                var InstManager = new InstallManager();
-                var res = await InstManager.CheckUpdateAsync(api_url, ct);
+                var installManager = new InstallManager();
+                var res = await installManager.CheckUpdateAsync(api_url, ct);
                 return (res.Item1, res.Item2, isError);
 
             }
@@ -208,7 +208,7 @@ namespace Launcher.Controllers
                                                     var bytesRead = 0;
                                                     var totalBytesRead = 0;
                                                     var buffer = new byte[104857600];
-                                                    var mainwindow = _windowControlHelper.GetWindow(WindowType.Update);
+                                                    var updateWindow = _windowControlHelper.GetWindow(WindowType.Update);
                                                     do
                                                     {
                                                         bytesRead = await stream.ReadAsync(buffer, 0, buffer.Length, cancelCopyTo.Token);
@@ -224,13 +224,13 @@ namespace Launcher.Controllers
                                                                 throw;
                                                             }
                                                             totalBytesRead += bytesRead;
-                                                            Electron.IpcMain.Send(mainwindow, "download-progress", totalBytesRead, totalBytes);
+                                                            Electron.IpcMain.Send(updateWindow, "download-progress", totalBytesRead, totalBytes);
                                                             readTimer.Stop();
                                                             readTimer.Start();
                                                         }
                                                     }
                                                     while (bytesRead > 0);
-                                                    Electron.IpcMain.Send(mainwindow, "download-complete");
+                                                    Electron.IpcMain.Send(updateWindow, "download-complete");
                                                 }
                                             }).GetAwaiter().GetResult();
                                         }
@@ -280,7 +280,7 @@ namespace Launcher.Controllers
                 level = DialogLevel.Error,
                 type = DialogType.Alert,
                 parent = WindowType.Update,
-                title = (string)_localizer["e_error_title"],
+                title = _localizer["e_error_title"],
                 message = msg
             };
             await _windowControlHelper.ShowDialog(info, async (select) =>

@@ -379,8 +379,7 @@ namespace Launcher.Controllers
             try
             {
                 var reqModel = new GetLoginStateRequestModel { access_token = token };
-                var result = await _protocolRequester.Request<GetLoginStateRequestModel, GetLoginStateResponseModel>(api_url, reqModel);
-                return result;
+                return await _protocolRequester.Request<GetLoginStateRequestModel, GetLoginStateResponseModel>(api_url, reqModel);
             }
             catch (ApiException)
             {
@@ -462,13 +461,13 @@ namespace Launcher.Controllers
 
         private void SendAuthCodeCheckResult(bool isSuccess, string message = "", bool inputDisabled = false)
         {
-            var ret = new ViewResultCheckAuthCode()
+            var checkResult = new ViewResultCheckAuthCode()
             {
                 isSuccess = isSuccess,
                 message = message,
                 inputDisabled = inputDisabled,
             };
-            SendIpcLoginWindow("check_authcode_result", ret.ToJson());
+            SendIpcLoginWindow("check_authcode_result", checkResult.ToJson());
         }
 
         private async Task<bool> ResendAuthCode()
